@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace Solviren.App.Desktop
+{
+    public partial class App : Application
+    {
+    }
+}
