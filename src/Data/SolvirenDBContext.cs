@@ -61,6 +61,7 @@ namespace Solviren.App.Desktop.Data
             {
                 _password = password;
             }
+            Database.EnsureCreated();
         }
 
 

@@ -1,0 +1,7 @@
+namespace Solviren.App.Desktop.Data.Entity
+{
+    public class BaseEntity
+    {
+        public int Id { get; set; }
+    }
+}

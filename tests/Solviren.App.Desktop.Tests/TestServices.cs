@@ -1,0 +1,57 @@
+using System.Configuration;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Logging;
+using NLog.Extensions.Logging;
+using Prism.Events;
+using Solviren.App.Desktop.Data;
+using Solviren.App.Desktop.Data.Repository;
+using Solviren.App.Desktop.Services.Models;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace Solviren.App.Desktop.Tests;
+
+/// <summary>
+/// The services as InjectionFluentAPI.DIContainer registers them, minus windows and view models,
+/// with NLog logging and GlobalVariables.Settings set as the start sets them. ApplicationData
+/// points at a fresh folder, so the database and the logs of a run land there.
+/// </summary>
+public static class TestServices
+{
+    public static string DataFolder { get; }
+
+    public static IServiceProvider Provider { get; }
+
+    static TestServices()
+    {
+        DataFolder = Directory.CreateTempSubdirectory("solviren-tests-").FullName;
+        Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", DataFolder);
+
+        string databaseFile = ConfigurationManager.AppSettings["Database"]!;
+        string databasePassword = ConfigurationManager.AppSettings["DBPassword"]!;
+
+        var services = new ServiceCollection();
+        services.AddLogging(l =>
+        {
+            l.SetMinimumLevel(LogLevel.Trace);
+            l.AddNLog("nlog.config");
+        });
+
+        services.AddSingleton((m) => new SolvirenDBContext(databaseFile, databasePassword));
+        services.AddSingleton<IGlobalSettings, GlobalSettings>();
+
+        //services
+
+        //repositories
+        services.AddScoped<IUserRepository, UserRepository>();
+        services.AddScoped<IAuditLogRepository, AuditLogRepository>();
+        services.AddScoped<IAuthHistoryLogRepository, AuthHistoryLogRepository>();
+
+        services.AddScoped(typeof(IBaseRepository<>), typeof(BaseRepository<>));
+
+        services.AddSingleton<IEventAggregator, EventAggregator>();
+
+        Provider = services.BuildServiceProvider();
+        GlobalVariables.Settings = Provider.GetRequiredService<IGlobalSettings>();
+    }
+}
