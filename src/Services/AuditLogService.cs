@@ -54,7 +54,7 @@ namespace Solviren.App.Desktop.Services
         /// <param name="action"></param>
         /// <param name="info"></param>
         /// <param name="status"></param>
-        public bool AddAuditLog(Action action, string info, Status status, string createdBy)
+        public bool AddAuditLog(Enums.Action action, string info, Status status, string createdBy)
         {
             // Enum values are logged by name via ToString, so renaming a member changes the logged
             // text.

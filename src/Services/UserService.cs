@@ -576,26 +576,18 @@ namespace Solviren.App.Desktop.Services
 
         public async Task<bool> UpdateUsersLogoutStatusAsync()
         {
-            using (SolvirenDBContext solvirenDBContext = new SolvirenDBContext(ConfigurationManager.AppSettings["Database"], DBPassword))
+            var activeDBUsersList = (await _userRepository.GetLoggedInUsersAsync().ConfigureAwait(true)).ToList();
+            var result = false;
+            if (activeDBUsersList.Any())
             {
-                var activeDBUsersList = await solvirenDBContext.User.Where(x => x.IsLoggedIn == true).ToListAsync();
-                var result = false;
-                if (activeDBUsersList.Any())
-                {
-                    result = true;
-                    foreach (var user in activeDBUsersList)
-                    {
-                        user.IsLoggedIn = false;
-                        solvirenDBContext.User.Update(user);
-                        await solvirenDBContext.SaveChangesAsync().ConfigureAwait(true);
-                    }
-                }
-                if (result)
-                {
-                    await AddLogoutAuditLogs(activeDBUsersList.Select(m => m.UserName).ToList()).ConfigureAwait(true);
-                }
-                return true;
+                result = true;
+                await _userRepository.UpdateUsersLogoutFlagAsync(activeDBUsersList).ConfigureAwait(true);
             }
+            if (result)
+            {
+                await AddLogoutAuditLogs(activeDBUsersList.Select(m => m.UserName).ToList()).ConfigureAwait(true);
+            }
+            return true;
         }
 
         public async Task<IEnumerable<UserModel>> GetUsersByUserNameAsync(string userName)

@@ -5,6 +5,9 @@ using NLog.Extensions.Logging;
 using Prism.Events;
 using Solviren.App.Desktop.Data;
 using Solviren.App.Desktop.Data.Repository;
+using Solviren.App.Desktop.Services;
+using Solviren.App.Desktop.Services.Client;
+using Solviren.App.Desktop.Services.Interface;
 using Solviren.App.Desktop.Services.Models;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -39,6 +42,9 @@ public static class TestServices
 
         services.AddSingleton((m) => new SolvirenDBContext(databaseFile, databasePassword));
         services.AddSingleton<IGlobalSettings, GlobalSettings>();
+        services.AddScoped<IUserService, UserService>();
+        services.AddScoped<IAuditLogService, AuditLogService>();
+        services.AddScoped<IAuthHistoryLogService, AuthHistoryLogService>();
 
         //services
 
@@ -46,8 +52,16 @@ public static class TestServices
         services.AddScoped<IUserRepository, UserRepository>();
         services.AddScoped<IAuditLogRepository, AuditLogRepository>();
         services.AddScoped<IAuthHistoryLogRepository, AuthHistoryLogRepository>();
+        services.AddScoped<IGenericApiClient, GenericApiClient>();
+        services.AddScoped<IScrampleApiClient, ScrampleApiClient>();
 
         services.AddScoped(typeof(IBaseRepository<>), typeof(BaseRepository<>));
+
+        services.AddHttpClient<IGenericApiClient, GenericApiClient>(client =>
+        {
+            client.BaseAddress = new Uri(ConfigurationManager.AppSettings["ScrampleApiBaseUrl"]!);
+            client.DefaultRequestHeaders.Add("Accept", "application/json");
+        });
 
         services.AddSingleton<IEventAggregator, EventAggregator>();
 

@@ -23,6 +23,7 @@ namespace Solviren.App.Desktop.Data.Repository
         Task<bool> UpdateUserLockOutTimeFlagAsync(int userId);
         Task<bool> UpdateWithHashedPasswordAsync(UserEntity users);
         Task<IEnumerable<UserEntity>> GetLoggedInUsersAsync();
+        Task<bool> UpdateUsersLogoutFlagAsync(IEnumerable<UserEntity> users);
         Task<IEnumerable<UserEntity>> GetRegsiteredUsersAsync(string userName);
         Task<UserEntity> GetUserAsync();
         Task<IEnumerable<UserEntity>> GetAllUsersAsync();
