@@ -3,7 +3,6 @@ using Microsoft.Extensions.Logging;
 using Solviren.App.Desktop.Data.Entity;
 using Solviren.App.Desktop.Data.Repository;
 using Solviren.App.Desktop.Helpers;
-using Solviren.App.Desktop.Data.Enum;
 using Solviren.App.Desktop.Services.Enums;
 using Solviren.App.Desktop.Services.Interface;
 using Solviren.App.Desktop.Resource;
@@ -83,7 +82,7 @@ public class PasskeyAuthenticator : IPasskeyAuthenticator
             var credential = result.Credential;
             // A new random 32-byte challenge for each attempt, so an earlier signature cannot be
             // reused.
-            var refreshTokenChallenge = Windows.Security.Cryptography.CryptographicBuffer.GenerateRandom(ChallengeSizeBytes);
+            var refreshTokenChallenge = global::Windows.Security.Cryptography.CryptographicBuffer.GenerateRandom(ChallengeSizeBytes);
 
             var signResult = await credential.RequestSignAsync(refreshTokenChallenge);
 
@@ -96,14 +95,14 @@ public class PasskeyAuthenticator : IPasskeyAuthenticator
                 }
                 return PasskeyResult.Fail(ResourceFile.FailedSignPasskeyChallenge);
             }
-            var publicKeyBuffer = Windows.Security.Cryptography.CryptographicBuffer.DecodeFromBase64String(user.WinHelloPubKey);
+            var publicKeyBuffer = global::Windows.Security.Cryptography.CryptographicBuffer.DecodeFromBase64String(user.WinHelloPubKey);
             // The algorithm and X509SubjectPublicKeyInfo blob type must match the key
             // RetrievePublicKey returns in RegisterAsync; otherwise the import or the verification
             // fails.
-            var keyAlgorithmProvider = Windows.Security.Cryptography.Core.AsymmetricKeyAlgorithmProvider.OpenAlgorithm(Windows.Security.Cryptography.Core.AsymmetricAlgorithmNames.RsaSignPkcs1Sha256);
+            var keyAlgorithmProvider = global::Windows.Security.Cryptography.Core.AsymmetricKeyAlgorithmProvider.OpenAlgorithm(global::Windows.Security.Cryptography.Core.AsymmetricAlgorithmNames.RsaSignPkcs1Sha256);
 
-            var IsVerified = Windows.Security.Cryptography.Core.CryptographicEngine.VerifySignature(
-                keyAlgorithmProvider.ImportPublicKey(publicKeyBuffer, Windows.Security.Cryptography.Core.CryptographicPublicKeyBlobType.X509SubjectPublicKeyInfo),
+            var IsVerified = global::Windows.Security.Cryptography.Core.CryptographicEngine.VerifySignature(
+                keyAlgorithmProvider.ImportPublicKey(publicKeyBuffer, global::Windows.Security.Cryptography.Core.CryptographicPublicKeyBlobType.X509SubjectPublicKeyInfo),
                 refreshTokenChallenge,
                 signResult.Result);
             if (!IsVerified)
@@ -156,7 +155,7 @@ public class PasskeyAuthenticator : IPasskeyAuthenticator
             }
 
             // The same base64 text is decoded again at login to import the key.
-            Windows.Security.Cryptography.CryptographicBuffer.CopyToByteArray(result.Credential.RetrievePublicKey(), out var publicKey);
+            global::Windows.Security.Cryptography.CryptographicBuffer.CopyToByteArray(result.Credential.RetrievePublicKey(), out var publicKey);
 
             var publicKeyFromCredential = System.Convert.ToBase64String(publicKey);
 

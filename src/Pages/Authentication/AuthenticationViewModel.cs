@@ -10,11 +10,9 @@ using Solviren.App.Desktop.Resource;
 using Solviren.App.Desktop.Services.Exceptions;
 using Solviren.App.Desktop.Services.Models;
 using Solviren.App.Desktop.Services.Enums;
-using Solviren.App.Desktop.Services.Helpers;
 using Solviren.App.Desktop.Core;
 using Prism.Events;
 using Action = Solviren.App.Desktop.Services.Enums.Action;
-using Solviren.App.Desktop.Component;
 using Solviren.App.Desktop.Data.Entity;
 
 namespace Solviren.App.Desktop.Pages.Authentication
@@ -76,7 +74,7 @@ namespace Solviren.App.Desktop.Pages.Authentication
 
         #region Public Members
 
-        public string AuthenticationCode
+        public override string AuthenticationCode
         {
             get => _authenticationCode;
             set
@@ -501,7 +499,7 @@ namespace Solviren.App.Desktop.Pages.Authentication
 
                 var isLoginSuccess = intialAuthenticationResponse.IsSuccess;
                 var message = isLoginSuccess ? "Successfully Logged In" : intialAuthenticationResponse.ErrorMessage;
-                var status = isLoginSuccess ? Status.Success : Status.Fail;
+                var status = isLoginSuccess ? Status.Success : Status.Failed;
                 var toastMessage = isLoginSuccess ? "You are successfully logged in" : intialAuthenticationResponse.ErrorMessage;
 
                 await AddAuthHistoryAsync(userModel, status).ConfigureAwait(true);

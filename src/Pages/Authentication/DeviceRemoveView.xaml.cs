@@ -1,7 +1,6 @@
 using System.Diagnostics.CodeAnalysis;
 using System.Windows;
 using System.Windows.Controls;
-using Prism.Common;
 
 namespace Solviren.App.Desktop.Pages.Authentication;
 

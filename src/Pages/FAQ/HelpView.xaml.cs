@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using Solviren.App.Desktop.Pages.Setting;
 
 namespace Solviren.App.Desktop.Pages.FAQ
 {

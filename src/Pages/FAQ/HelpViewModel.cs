@@ -5,17 +5,12 @@ using System.Windows.Input;
 
 using Solviren.App.Desktop.Resource;
 using Solviren.App.Desktop.ViewModels;
-using Solviren.App.Desktop.Models;
-using Solviren.App.Desktop.Models.FileList;
-using Solviren.App.Desktop.Services.Interfaces;
 using Solviren.App.Desktop.Services;
-using Solviren.App.Desktop.Services.EventAggregator;
 using System.Windows.Interop;
 using System.Windows.Controls;
 using System.Windows.Media;
 using Solviren.App.Desktop.Services.Models;
 using Solviren.App.Desktop.Pages.Login;
-using Solviren.App.Desktop.Resource.Localization;
 using Newtonsoft.Json;
 using Solviren.App.Desktop.Helpers;
 

@@ -1,5 +1,4 @@
 using Solviren.App.Desktop.Core;
-using Solviren.App.Desktop.Core.Encryption;
 using Solviren.App.Desktop.Services.Models;
 using System.Threading.Tasks;
 using System.Windows;

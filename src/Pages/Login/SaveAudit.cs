@@ -559,7 +559,7 @@ public class SaveAudit : PasscodeViewModelBase
     private void PopulateUserNameSuggestions()
     {
         UserNameSuggestions.Clear();
-        foreach (var suggestion in _users.ToUserNameSuggestions())
+        foreach (var suggestion in UserNameSuggestionBuilder.BuildSuggestions(_users))
         {
             UserNameSuggestions.Add(suggestion);
         }

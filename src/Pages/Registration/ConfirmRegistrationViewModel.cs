@@ -906,7 +906,7 @@ namespace Solviren.App.Desktop.Pages.Registration
                     SetBusyState(false);
                     // The audit entry is written only after a successful registration, under the
                     // user name the service returned.
-                    _auditLogService.AddAuditLog(Action.UserRegistration, string.Format(ResourceFile.Message_SuccessfullyRegistered, request.Email), Status.Success, result.UserName);
+                    _auditLogService.AddAuditLog(Services.Enums.Action.UserRegistration, string.Format(ResourceFile.Message_SuccessfullyRegistered, request.Email), Status.Success, result.UserName);
                     IsSubmitBtnEnable = false;
                     IsErrorMessageVisible = false;
                     ToasterMessage = string.Join(" ", $"{string.Format(ResourceFile.Message_SuccessfullyRegistered, request.Email)}");

@@ -1,4 +1,3 @@
-using Solviren.App.Desktop.Audit;
 using System.Windows.Controls;
 
 namespace Solviren.App.Desktop.Pages.Registration

@@ -1,6 +1,5 @@
 using Microsoft.Extensions.Logging;
 using Prism.Events;
-using Solviren.App.Desktop.Audit;
 using Solviren.App.Desktop.Core;
 using Solviren.App.Desktop.Data.Repository;
 using Solviren.App.Desktop.Helpers;

@@ -85,7 +85,7 @@ public class RegistrationViewModel : PasscodeViewModelBase
     #endregion
 
     #region Properties
-    public string Email
+    public override string Email
     {
         get => _email;
         set

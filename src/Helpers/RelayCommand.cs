@@ -1,0 +1,26 @@
+using System.Windows.Input;
+
+namespace Solviren.App.Desktop.Helpers;
+
+/// <summary>
+/// Synchronous command that hands the CommandParameter to its action. It can always execute.
+/// </summary>
+public class RelayCommand : ICommand
+{
+    private readonly Action<object?> _execute;
+
+    public RelayCommand(Action<object?> execute)
+    {
+        _execute = execute;
+    }
+
+    public event EventHandler? CanExecuteChanged
+    {
+        add { }
+        remove { }
+    }
+
+    public bool CanExecute(object? parameter) => true;
+
+    public void Execute(object? parameter) => _execute(parameter);
+}
