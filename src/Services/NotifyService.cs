@@ -1,3 +1,4 @@
+using Solviren.App.Desktop.Resource;
 using Solviren.App.Desktop.Services.Interface;
 using System.Drawing;
 using System.Windows;
@@ -22,12 +23,15 @@ public class NotifyService : INotifyService
         _notifyIcon = new NotifyIcon
         {
             Icon = SystemIcons.Application,
-            Text = Application.Current.MainWindow?.Title,
+            Text = ResourceFile.Label_Solviren,
             Visible = true
         };
         _notifyIcon.DoubleClick += (sender, e) =>
         {
-            var window = Application.Current.MainWindow;
+            if (Application.Current.MainWindow is not { } window)
+            {
+                return;
+            }
             window.Show();
             window.WindowState = WindowState.Normal;
             window.Activate();
