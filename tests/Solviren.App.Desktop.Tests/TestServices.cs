@@ -42,9 +42,13 @@ public static class TestServices
 
         services.AddSingleton((m) => new SolvirenDBContext(databaseFile, databasePassword));
         services.AddSingleton<IGlobalSettings, GlobalSettings>();
+        // Not here, as they need the WindowsDesktop runtime: ICoreService and IValidationService
+        // (ValidationService derives from ViewModelBase), and INotifyService (a WinForms tray icon).
         services.AddScoped<IUserService, UserService>();
+        services.AddScoped<IApplicationIdleService, ApplicationIdleService>();
         services.AddScoped<IAuditLogService, AuditLogService>();
         services.AddScoped<IAuthHistoryLogService, AuthHistoryLogService>();
+        services.AddScoped<IPasskeyAuthenticator, PasskeyAuthenticator>();
 
         //services
 
