@@ -591,10 +591,10 @@ namespace Solviren.App.Desktop.Pages.Authentication
 
         private void HandleSkipVersionPageCondition(int version)
         {
-            // A positive count leads to TwoDigitReg, and zero leads to TwoDigitAuth.
+            // A positive count leads to the login page, and zero leads to registration.
             var versionPage = new PageReloadEventData
             {
-                AppPage = version > 0 ? AppPage.TwoDigitReg : AppPage.TwoDigitAuth,
+                AppPage = version > 0 ? AppPage.Login : AppPage.Registration,
                 IsVersionPageSkip = true
             };
             _eventAggregator.GetEvent<PageReloadEvent>().Publish(versionPage);
