@@ -223,42 +223,8 @@ namespace Solviren.App.Desktop.Services
 
         public async Task<AuthentcationResult> IntialLoginVerificationAsync(string authCode, int userId, string selectedOrg)
         {
-            var selectedOrgCode = selectedOrg;
+            var (guid, orgCode) = ParseAuthCode(authCode, selectedOrg);
             UserEntity userEntity;
-
-            if (authCode.StartsWith("http", StringComparison.OrdinalIgnoreCase))
-            {
-                var uri = new Uri(authCode);
-                authCode = System.Web.HttpUtility.ParseQueryString(uri.Query)["id"];
-            }
-            var guid = string.Empty;
-            var orgCode = string.Empty;
-            if (authCode.StartsWith("lid", StringComparison.OrdinalIgnoreCase))
-            {
-                guid = authCode;
-                orgCode = selectedOrgCode;
-
-            }
-            else if (authCode.Contains(":"))
-            {
-                var parts = authCode.Split(':');
-                if (parts.Length == 2)
-                {
-                    orgCode = parts[0];
-                    guid = parts[1];
-                }
-            }
-            else if (Guid.TryParse(authCode, out _))
-            {
-                guid = authCode;
-                orgCode = selectedOrgCode;
-            }
-            else
-            {
-                guid = authCode.ToUpper();
-                orgCode = selectedOrgCode;
-            }
-
 
             userEntity = await _userRepository.GetUserByIdAsync(userId).ConfigureAwait(true);
 
@@ -336,6 +302,45 @@ namespace Solviren.App.Desktop.Services
             }
         }
 
+        // The request code as the server knows it: taken out of a link's id or an ORG:code, a
+        // typed code in capitals.
+        private static (string Guid, string OrgCode) ParseAuthCode(string authCode, string selectedOrgCode)
+        {
+            if (authCode.StartsWith("http", StringComparison.OrdinalIgnoreCase))
+            {
+                var uri = new Uri(authCode);
+                authCode = System.Web.HttpUtility.ParseQueryString(uri.Query)["id"];
+            }
+            var guid = string.Empty;
+            var orgCode = string.Empty;
+            if (authCode.StartsWith("lid", StringComparison.OrdinalIgnoreCase))
+            {
+                guid = authCode;
+                orgCode = selectedOrgCode;
+
+            }
+            else if (authCode.Contains(":"))
+            {
+                var parts = authCode.Split(':');
+                if (parts.Length == 2)
+                {
+                    orgCode = parts[0];
+                    guid = parts[1];
+                }
+            }
+            else if (Guid.TryParse(authCode, out _))
+            {
+                guid = authCode;
+                orgCode = selectedOrgCode;
+            }
+            else
+            {
+                guid = authCode.ToUpper();
+                orgCode = selectedOrgCode;
+            }
+            return (guid, orgCode);
+        }
+
         public async Task<AuthentcationResult> FinalLoginVerificationAsync(string validationCode, string authCode, int userId, string orgCode)
         {
             var userEntity = await _userRepository.GetUserByIdAsync(userId).ConfigureAwait(true);
@@ -356,7 +361,7 @@ namespace Solviren.App.Desktop.Services
 
             var model = new UserAuthenticateRequestModel
             {
-                AuthCode = authCode.ToUpper(),
+                AuthCode = ParseAuthCode(authCode, orgCode).Guid,
                 ValidationCode = validationCode,
                 ZID = userEntity.ZID.ToString(),
                 SUID = userEntity.SUID.ToString(),

@@ -146,6 +146,21 @@ public class ServerJobsTests
     }
 
     [Fact]
+    public async Task VerifyCodeRequestApprovedByLinkIsFinishedWithItsDigits()
+    {
+        var user = await RegisterAsync();
+        var (code, digits) = await RequestAsync(new { email = user.Email, mode = "verify-code", source = "WEBAUTHN", ttl = 45 });
+        var link = "https://portal.fabrikam.example/approve?id=" + code;
+
+        var first = await _userService.IntialLoginVerificationAsync(link, user.Id, null!);
+        var final = await _userService.FinalLoginVerificationAsync(digits, link, user.Id, first.OrgCode);
+
+        Assert.True(first.IsSuccess);
+        Assert.True(final.IsSuccess, final.ErrorMessage);
+        Assert.Equal("done", (await ServerRequestAsync(code)).GetProperty("state").GetString());
+    }
+
+    [Fact]
     public async Task SeveralOrganisationsAskForAChoiceThenTakeIt()
     {
         var user = await RegisterAsync();
