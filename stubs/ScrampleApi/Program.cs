@@ -1,5 +1,7 @@
 // Stand-in for the sign-in server: not the real server. It answers the client's API under /api/
-// (E1-E9 of shared/SERVER.md) and the heartbeat at /heartbeat, keeps its state in memory, and
+// (desktop/initialize for the version, desktop config and users no longer registered;
+// user/registration/validate and desktop/user/register; login/verify/code, /confirm and
+// /validation-code; device/manage) and the heartbeat at /heartbeat, keeps its state in memory, and
 // checks x-signature against the public key each device sent when it registered. Its own route,
 // /stand-in/, is no part of the client's API: a test or a tester creates invitations and sign-in
 // requests there, reads a request's two-digit code, and sets the values the server hands out.
@@ -170,10 +172,10 @@ api.MapPost("/device/manage", async (HttpRequest http) =>
     var body = await Body(http);
     lock (gate)
     {
-        var (b, _, refused) = Signed(http, body);
+        var (b, d, refused) = Signed(http, body, inactive: true);
         if (refused != null) return refused;
         if ((string?)b["action"] != "remove") return Reply(false, null, "INVALID_ACTION", "Unknown action");
-        if (!devices.TryGetValue((string?)b["requestZid"] ?? "", out var target) || !target.Active)
+        if (!d.Active || !devices.TryGetValue((string?)b["requestZid"] ?? "", out var target) || !target.Active)
             return Reply(false, null, "REQ_ZID_DOESNOT_EXIST", "The device to remove is not registered");
         target.Active = false;
         return Reply(true, null);
@@ -182,12 +184,13 @@ api.MapPost("/device/manage", async (HttpRequest http) =>
 
 app.Run();
 
-// The body's zid must name an active device, its suid (when sent) must be that device's, and
-// x-signature must verify with that device's public key; else the reply refuses the call.
-(JsonNode, Device, IResult?) Signed(HttpRequest http, string body)
+// The body's zid must name an active device (or a removed one, when inactive is set), its suid
+// (when sent) must be that device's, and x-signature must verify with that device's public key;
+// else the reply refuses the call.
+(JsonNode, Device, IResult?) Signed(HttpRequest http, string body, bool inactive = false)
 {
     var b = JsonNode.Parse(body)!;
-    if (!devices.TryGetValue((string?)b["zid"] ?? "", out var d) || !d.Active)
+    if (!devices.TryGetValue((string?)b["zid"] ?? "", out var d) || !(d.Active || inactive))
         return (b, null!, Reply(false, null, "ZID_DOESNOT_EXIST", "This device is not registered"));
     if (b["suid"] is { } suid && !Same((string?)suid, d.Suid))
         return (b, d, Reply(false, null, "SUID_DOESNOT_EXIST", "This user is not registered"));

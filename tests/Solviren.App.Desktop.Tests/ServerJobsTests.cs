@@ -219,10 +219,12 @@ public class ServerJobsTests
         var (code, _) = await RequestAsync(new { email = removed.Email, mode = "done" });
 
         var removal = await _userService.DeviceDeleteFromDesktopAsync(removed.Id);
+        var again = await _userService.DeviceDeleteFromDesktopAsync(removed.Id);
         var gone = (await _userService.GetAllNonExistingUsersFromDBAsync()).NonExistingUsers!.UserToDelete.Select(u => u.ZID).ToList();
         var signIn = await _userService.IntialLoginVerificationAsync(code, removed.Id, null!);
 
         Assert.True(removal.IsSuccess);
+        Assert.Equal((false, "REQ_ZID_DOESNOT_EXIST"), (again.IsSuccess, again.Code));
         Assert.Contains(removed.ZID.ToString(), gone);
         Assert.DoesNotContain(kept.ZID.ToString(), gone);
         Assert.Equal((false, ResponseCodes.ZidDoesnotExist), (signIn.IsSuccess, signIn.Code));
