@@ -34,11 +34,11 @@ namespace Solviren.App.Desktop
             _instanceMutex = new Mutex(true, InstanceMutexName, out bool isFirstInstance);
             if (!isFirstInstance)
             {
-                WindowHelper.ActivateRunningInstance();
                 if (e.Args.Length > 0)
                 {
                     await new PipeClient().SendMessage(e.Args[0]).ConfigureAwait(true);
                 }
+                WindowHelper.ActivateRunningInstance();
                 Shutdown();
                 return;
             }
