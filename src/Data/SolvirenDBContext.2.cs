@@ -114,6 +114,7 @@ namespace Solviren.App.Desktop.Data
             {
                 _dbFile = sqliteConnection.DataSource;
             }
+            _logger = LoggerFactory.Create(logBuilder => logBuilder.AddNLog("nlog.config")).CreateLogger(typeof(SolvirenDBContext));
             connection = sqliteConnection;
         }
 
@@ -145,12 +146,14 @@ namespace Solviren.App.Desktop.Data
         protected override void OnConfiguring(DbContextOptionsBuilder optionsBuilder)
         {
             // A connection passed to the constructor is reused. Otherwise one is built from the
-            // file name and the current password.
+            // file name and the current password; that one is the context's own and is disposed
+            // with it.
+            var ownsConnection = connection == null;
             if (connection == null)
             {
                 connection = InitializeSQLiteConnection(DBHelper.SetDBName(this._dbFile));
             }
-            optionsBuilder.UseSqlite(connection);
+            optionsBuilder.UseSqlite(connection, ownsConnection);
 
             // If the file does not open with the current password, it is assumed to still use the
             // old one and is re-keyed in place. IsConnectionOpenable leaves the main connection
@@ -164,6 +167,7 @@ namespace Solviren.App.Desktop.Data
 
                 // Single quotes are doubled so the password stays one SQL string literal. Rekey
                 // re-encrypts the whole file with the new password.
+                using (oldConnection)
                 using (var command = new SqliteCommand($"PRAGMA rekey='{this._newPcode?.Replace("'", "''")}'", oldConnection))
                 {
                     // This connection carries the old password, so it can open the file before the

@@ -75,6 +75,7 @@ namespace Solviren.App.Desktop.Data
             {
                 _dbFile = sqliteConnection.DataSource;
             }
+            _logger = LoggerFactory.Create(l => l.AddNLog("nlog.config")).CreateLogger<SolvirenDBContext>();
             connection = sqliteConnection;
         }
 
@@ -86,12 +87,14 @@ namespace Solviren.App.Desktop.Data
 
         protected override void OnConfiguring(DbContextOptionsBuilder optionsBuilder)
         {
+            // A connection made here is the context's own and is disposed with it.
+            var ownsConnection = connection == null;
             if (connection == null)
             {
                 connection = newSqliteConnection(DBHelper.SetDBName(_dbFile));
             }
 
-            optionsBuilder.UseSqlite(connection);
+            optionsBuilder.UseSqlite(connection, ownsConnection);
 
             // A wrong key leaves the file unreadable, so it is re-keyed through a connection using
             // the old password. The new key comes from the DBPassword setting, not the constructor
@@ -104,6 +107,7 @@ namespace Solviren.App.Desktop.Data
                 }
 
                 // Single quotes are doubled so the password stays inside the SQL literal.
+                using (oldConnection)
                 using (var command = new SqliteCommand("PRAGMA rekey='" + _newPcode?.Replace("'", "''") + "'", oldConnection))
                 {
                     oldConnection.Open();

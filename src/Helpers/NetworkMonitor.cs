@@ -59,10 +59,9 @@ namespace Solviren.App.Desktop.Helpers
                     }
                 }
             }
-            catch (HttpRequestException ex)
+            catch (Exception ex) when (ex is HttpRequestException || ex is TaskCanceledException)
             {
-                // Only HttpRequestException is caught; a timeout surfaces as TaskCanceledException
-                // and propagates to the caller.
+                // A failed request, a timeout or a cancellation counts as no internet.
                 _appLogger.LogError(ex, string.Empty);
 
                 return false;

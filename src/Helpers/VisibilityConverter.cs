@@ -16,6 +16,10 @@ namespace Solviren.App.Desktop.Helpers
             if (value is bool)
                 flag = (bool)value;
 
+            // "Invert", in any letter case, flips the flag, as ConvertBack does.
+            if (parameter != null && (parameter.ToString())?.Equals("Invert", StringComparison.OrdinalIgnoreCase) == true)
+                flag = !flag;
+
             return flag ? Visibility.Visible : Visibility.Hidden;
         }
 

@@ -42,14 +42,17 @@ public class NetworkMonitorService : IDisposable
     private async void NetworkChange_NetworkAddressChanged(object sender, EventArgs e)
     {
         // Cancelling makes the earlier handler's delay throw TaskCanceledException, which is
-        // caught below, so that handler raises nothing.
-        _debounceToken?.Cancel();
-        _debounceToken?.Dispose();
-        _debounceToken = new CancellationTokenSource();
+        // caught below, so that handler raises nothing. Each handler waits on its own token, so a
+        // handler on another thread never reads a source that this one disposed.
+        var debounceToken = new CancellationTokenSource();
+        var token = debounceToken.Token;
+        var previousToken = Interlocked.Exchange(ref _debounceToken, debounceToken);
+        previousToken?.Cancel();
+        previousToken?.Dispose();
 
         try
         {
-            await Task.Delay(1000, _debounceToken.Token)
+            await Task.Delay(1000, token)
                 .ConfigureAwait(false);
             NetworkAvailabilityChanged?.Invoke(this, EventArgs.Empty);
         }

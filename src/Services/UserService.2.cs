@@ -32,7 +32,7 @@ public class UserService : IUserService
     private const int SuidNotExistErrorCode = 2;
     private const int messageLimit = 2;
     private const string ConfirmString = "confirm";
-    private int afterlockoutCount;
+    private readonly Dictionary<int, int> afterlockoutCount = new();
     private string? Timestamp;
 
     public UserService(IUserRepository userRepository, IAuditLogService auditLogService, IScrampleApiClient scrampleApiClient)
@@ -99,15 +99,15 @@ public class UserService : IUserService
                 throw new UserException(string.Join(" ", string.Format(ResourceFile.Message_SoftLockout, diff)));
             }
             // Added For Newly checks
-            else if (updatedUsername.Result.SoftLockTime == null && afterlockoutCount < GlobalVariables.LockoutAfterSoftLock && updatedUsername.Result.FailedLogin >= GlobalVariables.UserLoginFailed)
+            else if (updatedUsername.Result.SoftLockTime == null && afterlockoutCount.GetValueOrDefault(user.Id) < GlobalVariables.LockoutAfterSoftLock && updatedUsername.Result.FailedLogin >= GlobalVariables.UserLoginFailed)
             {
-                afterlockoutCount++;
-                throw new UserException(string.Join(" ", string.Format(ResourceFile.Message_IncorrectPinAfterLockout, GlobalVariables.LockoutAfterSoftLock - afterlockoutCount + 1)));
+                afterlockoutCount[user.Id] = afterlockoutCount.GetValueOrDefault(user.Id) + 1;
+                throw new UserException(string.Join(" ", string.Format(ResourceFile.Message_IncorrectPinAfterLockout, GlobalVariables.LockoutAfterSoftLock - afterlockoutCount[user.Id] + 1)));
             }
 
-            if (afterlockoutCount >= GlobalVariables.LockoutAfterSoftLock)
+            if (afterlockoutCount.GetValueOrDefault(user.Id) >= GlobalVariables.LockoutAfterSoftLock)
             {
-                afterlockoutCount = 0;
+                afterlockoutCount.Remove(user.Id);
                 var data = await _userRepository.GetUserByIdTrackingAsync(user.Id).ConfigureAwait(true);
                 if (data != null)
                 {
@@ -119,6 +119,7 @@ public class UserService : IUserService
             throw new UserException("Unhandled Exception");
         }
         await _userRepository.UpdateUserFailedLoginResetFlagAsync(user.Id).ConfigureAwait(true);
+        afterlockoutCount.Remove(user.Id);
         //for setting other user login false before logging into this user
         await UpdateUsersLogoutStatusAsync().ConfigureAwait(true);
 
@@ -160,7 +161,7 @@ public class UserService : IUserService
     {
         if (user.SoftLockTime != null)
         {
-            if (user.SoftLockTime.Value.AddMinutes(30) < DateTime.Now)
+            if (user.SoftLockTime.Value.AddMinutes(GlobalVariables.UserLockoutMinutes) < DateTime.Now)
                 await _userRepository.UpdateUserLockOutTimeResetFlagAsync(user.Id).ConfigureAwait(true);
         }
     }
@@ -271,7 +272,7 @@ public class UserService : IUserService
             var queryParams = HttpUtility.ParseQueryString(uri.Query);
 
             // Extract log id
-            rawLink = queryParams["id"]!;
+            rawLink = queryParams["id"] ?? string.Empty;
         }
         //check if link opened is lid id
         if (rawLink.StartsWith("lid", StringComparison.OrdinalIgnoreCase))
@@ -296,7 +297,7 @@ public class UserService : IUserService
         }
         else
         {
-            authenticationCode = authCode.ToUpper();
+            authenticationCode = rawLink.ToUpper();
             orgCode = selectedOrg;
         }
 
@@ -347,6 +348,13 @@ public class UserService : IUserService
                     };
 
                 }
+                return new AuthentcationResult
+                {
+                    IsSuccess = false,
+                    ErrorMessage = confirmResponse.Response.alert == null ? ApiErrorHelper.GetError(confirmResponse.Response.ResultCode) : confirmResponse.Response.alert.message,
+                    Action = authenticationResponse.Response.Action,
+                    OrgCodes = authenticationResponse.Response.OrgCodes
+                };
             }
             else
             {

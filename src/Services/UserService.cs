@@ -29,7 +29,7 @@ namespace Solviren.App.Desktop.Services
         private readonly IAuditLogService _auditLogService;
         private const int messageLimit = 2;
         private const string ConfirmString = "confirm";
-        private int afterlockoutCount;
+        private readonly Dictionary<int, int> afterlockoutCount = new();
         private readonly string DBPassword = ConfigurationManager.AppSettings["DBPassword"];
         public UserService(IUserRepository userRepository, IAuditLogService auditLogService, IScrampleApiClient scrampleApiClient)
         {
@@ -85,14 +85,14 @@ namespace Solviren.App.Desktop.Services
                     throw new UserException(String.Join(" ", string.Format(ResourceFile.Message_SoftLockout, min)));
                 }
 
-                if (user.SoftLockTime == null && afterlockoutCount < GlobalVariables.LockoutAfterSoftLock && user.FailedLogin >= GlobalVariables.UserLoginFailed)
+                if (user.SoftLockTime == null && afterlockoutCount.GetValueOrDefault(user.Id) < GlobalVariables.LockoutAfterSoftLock && user.FailedLogin >= GlobalVariables.UserLoginFailed)
                 {
-                    afterlockoutCount++;
-                    throw new UserException(string.Join(" ", string.Format(ResourceFile.Message_IncorrectPinAfterLockout, (GlobalVariables.LockoutAfterSoftLock - (afterlockoutCount-1)))));
+                    afterlockoutCount[user.Id] = afterlockoutCount.GetValueOrDefault(user.Id) + 1;
+                    throw new UserException(string.Join(" ", string.Format(ResourceFile.Message_IncorrectPinAfterLockout, (GlobalVariables.LockoutAfterSoftLock - (afterlockoutCount[user.Id]-1)))));
                 }
-                else if (afterlockoutCount >= GlobalVariables.LockoutAfterSoftLock)
+                else if (afterlockoutCount.GetValueOrDefault(user.Id) >= GlobalVariables.LockoutAfterSoftLock)
                 {
-                    afterlockoutCount = 0;
+                    afterlockoutCount.Remove(user.Id);
                     var permananentlockeduser = await _userRepository.GetUserByIdTrackingAsync(user.Id).ConfigureAwait(true);
                     if (permananentlockeduser != null)
                     {
@@ -106,6 +106,7 @@ namespace Solviren.App.Desktop.Services
             else
             {
                 await _userRepository.UpdateUserFailedLoginResetFlagAsync(user.Id).ConfigureAwait(true);
+                afterlockoutCount.Remove(user.Id);
                 await UpdateUsersLogoutStatusAsync().ConfigureAwait(true);
                 await _userRepository.UpdateUserLoginFlagAsync(user.Id).ConfigureAwait(true);
                 return new UserModel()
@@ -143,7 +144,7 @@ namespace Solviren.App.Desktop.Services
 
         public async Task ResetSoftLock(UserEntity user)
         {
-            if (user.SoftLockTime != null && user.SoftLockTime.Value.AddMinutes(30) < DateTime.Now)
+            if (user.SoftLockTime != null && user.SoftLockTime.Value.AddMinutes(GlobalVariables.UserLockoutMinutes) < DateTime.Now)
             {
                 await _userRepository.UpdateUserLockOutTimeResetFlagAsync(user.Id).ConfigureAwait(true);
             }
@@ -309,7 +310,7 @@ namespace Solviren.App.Desktop.Services
             if (authCode.StartsWith("http", StringComparison.OrdinalIgnoreCase))
             {
                 var uri = new Uri(authCode);
-                authCode = System.Web.HttpUtility.ParseQueryString(uri.Query)["id"];
+                authCode = System.Web.HttpUtility.ParseQueryString(uri.Query)["id"] ?? string.Empty;
             }
             var guid = string.Empty;
             var orgCode = string.Empty;
@@ -365,7 +366,7 @@ namespace Solviren.App.Desktop.Services
                 ValidationCode = validationCode,
                 ZID = userEntity.ZID.ToString(),
                 SUID = userEntity.SUID.ToString(),
-                OrgCode = orgCode
+                OrgCode = requestOrgCode
             };
             var encryptiondecryptionKey = EncryptionHelper.Decrypt(userEntity.KeyPair, userEntity.UserName + ":" + userEntity.Password);
             var response = await _scrampleApiClient.UserFinalAuthenticationAsync(model, requestOrgCode, encryptiondecryptionKey).ConfigureAwait(true);

@@ -113,24 +113,37 @@ public class PinLoginTests
         await Assert.ThrowsAsync<UserException>(() => _userService.LoginAsync("nobody-" + name, Pin, null!));
     }
 
+    private async Task LockOutUntilTheLockEndsAsync(UserEntity user)
+    {
+        for (var i = 0; i < GlobalVariables.UserLoginFailed; i++)
+        {
+            await WrongPinAsync(user.UserName);
+        }
+        var tracked = await _users.GetUserByIdTrackingAsync(user.Id);
+        tracked.SoftLockTime = DateTime.Now.AddMinutes(-31);
+        await _users.UpdateWithHashedPasswordAsync(tracked);
+    }
+
     [Fact]
     public async Task WrongPinsAfterTheSoftLockEndsRemoveTheUser()
     {
         var name = "perm-" + Guid.NewGuid().ToString("N")[..8];
         var user = await AddUserAsync(name);
-        for (var i = 0; i < GlobalVariables.UserLoginFailed; i++)
-        {
-            await WrongPinAsync(name);
-        }
-        var tracked = await _users.GetUserByIdTrackingAsync(user.Id);
-        tracked.SoftLockTime = DateTime.Now.AddMinutes(-31);
-        await _users.UpdateWithHashedPasswordAsync(tracked);
+        var other = await AddUserAsync(name + "-other");
+        await LockOutUntilTheLockEndsAsync(user);
+        await LockOutUntilTheLockEndsAsync(other);
 
         Assert.Equal(string.Format(ResourceFile.Message_IncorrectPinAfterLockout, 2), (await WrongPinAsync(name)).Message);
+        // Each user's tries after a lockout count apart, and a right PIN starts them afresh.
+        Assert.Equal(string.Format(ResourceFile.Message_IncorrectPinAfterLockout, 2), (await WrongPinAsync(other.UserName)).Message);
+        await _userService.LoginAsync(other.UserName, SHA256Helper.ComputeSha256Hash(Pin), null!);
+        await LockOutUntilTheLockEndsAsync(other);
+        Assert.Equal(string.Format(ResourceFile.Message_IncorrectPinAfterLockout, 2), (await WrongPinAsync(other.UserName)).Message);
         Assert.Equal(string.Format(ResourceFile.Message_IncorrectPinAfterLockout, 1), (await WrongPinAsync(name)).Message);
         Assert.NotNull(await _users.GetUserByIdAsync(user.Id));
 
         Assert.Equal(ResourceFile.Message_PermanentLockout, (await WrongPinAsync(name)).Message);
         Assert.Null(await _users.GetUserByIdAsync(user.Id));
+        Assert.NotNull(await _users.GetUserByIdAsync(other.Id));
     }
 }

@@ -165,7 +165,7 @@ namespace Solviren.App.Desktop.Services.Client
         {
             return await TryExecuteAsync(async () =>
             {
-                var response = await _genericApiClient.PostAsync<ConfigRequestModel, VersionResponseModel>(GetVersionUrl, null);
+                var response = await _genericApiClient.PostAsync<ConfigRequestModel, VersionResponseModel>(GetVersionUrl, versionRequsetModel);
                 return new BaseApiResponseModel<VersionResponseModel>((response.ErrorCode == 0 && response.ResultCode == 0), response);
             }, response => new BaseApiResponseModel<VersionResponseModel>(false, new VersionResponseModel()));
         }
@@ -185,7 +185,7 @@ namespace Solviren.App.Desktop.Services.Client
         {
             return await TryExecuteAsync(async () =>
             {
-                var response = await _genericApiClient.PostAsync<ConfigRequestModel, ConfigValuesModel>(GetConfigUrl, null);
+                var response = await _genericApiClient.PostAsync<ConfigRequestModel, ConfigValuesModel>(GetConfigUrl, configValuesModel);
                 return new BaseApiResponseModel<ConfigValuesModel>((response.ErrorCode == 0 && response.ResultCode == 0), response);
             }, response => new BaseApiResponseModel<ConfigValuesModel>(false, new ConfigValuesModel()));
         }
