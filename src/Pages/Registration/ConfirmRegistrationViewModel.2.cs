@@ -747,9 +747,10 @@ namespace Solviren.App.Desktop.Pages.Registration
                     }
 
                     // Runs when the last confirm box changed but got shorter than before, e.g.
-                    // from "4" to "". It records the new value and stops, so deleting the final
-                    // digit never starts a registration.
-                    if (Cpass6.Length < previousPass6.Length)
+                    // from "4" to "", or when the PIN rules keep submit disabled. It records the
+                    // new value and stops, so deleting the final digit or a PIN the rules reject
+                    // never starts a registration.
+                    if (Cpass6.Length < previousPass6.Length || !IsSubmitBtnEnable)
                     {
                         previousPass6 = Cpass6;
                         return;
@@ -944,7 +945,7 @@ namespace Solviren.App.Desktop.Pages.Registration
             // and full length. Only the first failing message is shown.
             if (string.IsNullOrEmpty(Password) || string.IsNullOrEmpty(ConfirmPassword))
             {
-                ErrorMessage = ResourceFile.Error_PleaseEnterEmailAddressInvitationCode;
+                ErrorMessage = ResourceFile.Error_PasswordShouldDigits;
                 return false;
             }
 
@@ -1025,8 +1026,9 @@ namespace Solviren.App.Desktop.Pages.Registration
             }
             catch (Exception ex)
             {
-                // Errors are only logged. No message is set, and finally clears the busy state.
+                // Errors are logged and the generic error is shown; finally clears the busy state.
                 _logger.LogError(ex, "Error at ConfirmRegistration");
+                ErrorMessage = ResourceFile.Error_AnUnhandledErrorOccured;
             }
             finally
             {

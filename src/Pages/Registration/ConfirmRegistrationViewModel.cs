@@ -510,7 +510,7 @@ namespace Solviren.App.Desktop.Pages.Registration
                     }
 
                     //Password submit functionality
-                    if (Cpass6.Length < previousPass6.Length)
+                    if (Cpass6.Length < previousPass6.Length || !IsSubmitBtnEnable)
                     {
                         previousPass6 = Cpass6;
                         break;
@@ -777,7 +777,7 @@ namespace Solviren.App.Desktop.Pages.Registration
         {
             if (string.IsNullOrEmpty(Password) || string.IsNullOrEmpty(ConfirmPassword))
             {
-                ErrorMessage = ResourceFile.Error_PleaseEnterEmailAddressInvitationCode;
+                ErrorMessage = ResourceFile.Error_PasswordShouldDigits;
                 return false;
             }
 

@@ -450,13 +450,13 @@ public class RegistrationViewModel : ViewModelBase
                 var versionResponse = await _validationService.HandleAppVersionAsync();
                 LatestVersion = versionResponse.Version.Latest;
                 MinVersion = versionResponse.Version.Min;
-                // Both comparisons are on the version strings as text. If the app is at or above
-                // min and below latest, the latest-version stack shows and false is returned. If
-                // it is below min, the min-version stack shows and false is returned. Anything
-                // else, including equal to latest, returns true. Example: min "2.0", latest "2.3",
-                // app "2.1" shows the latest-version stack.
-                int minVersion_CurVersion = versionResponse.Version.Min.CompareTo(appVersion);
-                int curVersion_LatestVersion = appVersion.CompareTo(versionResponse.Version.Latest);
+                // Both comparisons are on the version strings parsed as versions, so "2.10" is
+                // above "2.9". If the app is at or above min and below latest, the latest-version
+                // stack shows and false is returned. If it is below min, the min-version stack
+                // shows and false is returned. Anything else, including equal to latest, returns
+                // true. Example: min "2.0", latest "2.3", app "2.1" shows the latest-version stack.
+                int minVersion_CurVersion = System.Version.Parse(versionResponse.Version.Min).CompareTo(System.Version.Parse(appVersion));
+                int curVersion_LatestVersion = System.Version.Parse(appVersion).CompareTo(System.Version.Parse(versionResponse.Version.Latest));
                 if ((minVersion_CurVersion < 0 && curVersion_LatestVersion < 0) || (minVersion_CurVersion == 0 && curVersion_LatestVersion < 0))
                 {
                     IsLatestVersionStackVisible = true;
@@ -601,7 +601,7 @@ public class RegistrationViewModel : ViewModelBase
         // A six-character paste into the first box is spread one character per box. Each
         // assignment fires that box's TextChanged, so the digit check and enabling run for every
         // position, and setting Pass6 can start the auto-submit.
-        if (!string.IsNullOrEmpty(Pass1) && Pass1.Length == 6)
+        if (!string.IsNullOrEmpty(Pass1) && Pass1.Trim().Length == 6)
         {
             char[] activationcodesarray = Pass1.Trim().ToCharArray();
             Pass1 = activationcodesarray[0].ToString();
@@ -778,11 +778,12 @@ public class RegistrationViewModel : ViewModelBase
                 await NetworkCheck();
                 previousPass6 = Pass6;
 
-                // Auto-submits only with terms accepted and a connection; otherwise the button
-                // state is recomputed for a manual submit.
+                // Auto-submits only with terms accepted and a connection; either way the button
+                // state is then recomputed for a manual submit.
                 if (CheckboxIsChecked && isInternet)
                 {
                     await NextCommandAsync();
+                    EnableSubmitButton();
                 }
                 else
                 {
@@ -935,6 +936,8 @@ public class RegistrationViewModel : ViewModelBase
         catch (Exception ex)
         {
             _logger.LogError(ex, string.Empty);
+            SetBusyState(false);
+            ErrorMessage = ResourceFile.Error_AnUnhandledErrorOccured;
         }
     }
 

@@ -311,7 +311,7 @@ public class RegistrationViewModel : PasscodeViewModelBase
     {
         // A full six-character entry in the first box, such as a pasted code, is spread one
         // character per box. The same code typed into separate boxes never reaches here.
-        if (!string.IsNullOrEmpty(Pass1) && Pass1.Length == 6)
+        if (!string.IsNullOrEmpty(Pass1) && Pass1.Trim().Length == 6)
         {
             char[] numbers = Pass1.Trim().ToCharArray();
             Pass1 = numbers[0] + string.Empty;
@@ -465,17 +465,18 @@ public class RegistrationViewModel : PasscodeViewModelBase
                     previousPass6= Pass6;
                     return;
                 }
-                // The submit button is turned off while the device check runs. It is only
-                // recomputed in the branch that does not auto-submit.
+                // The submit button is turned off while the device check and any auto-submit
+                // run, and recomputed afterwards.
                 IsSubmitBtnEnable=false;
                 SetBusyState(true);
                 await RegisterDevice();
                 previousPass6 = Pass6;
                 // Auto-submit happens only when the checkbox is ticked and the network check just
-                // done found a connection. Otherwise Check recomputes the button state.
+                // done found a connection. Check recomputes the button state either way.
                 if (CheckboxIsChecked && isInternet)
                 {
                     await CheckEmailExistInPortalAsync();
+                    Check();
                 }
                 else
                 {
@@ -641,9 +642,11 @@ public class RegistrationViewModel : PasscodeViewModelBase
                 }
                 catch (Exception exception)
                 {
-                    // Any failure in the portal or repository calls is logged and swallowed, so
-                    // the page stays where it is.
+                    // Any failure in the portal or repository calls is logged and shown as the
+                    // generic error, and the page stays where it is.
                     this._logger.LogError(exception,string.Empty);
+                    SetBusyState(false);
+                    ErrorMessage = ResourceFile.Error_AnUnhandledErrorOccured;
                 }
             }
         }

@@ -206,7 +206,7 @@ namespace Solviren.App.Desktop.Pages.Registration
             var moveToNext = false;
             // Handles both digits typed or pasted into the first box while the second is empty.
             // For example, "47" in box one becomes "4" and "7".
-            if (!string.IsNullOrEmpty(TwoDigitCode1) && TwoDigitCode1.Length == 2 && string.IsNullOrEmpty(TwoDigitCode2))
+            if (!string.IsNullOrEmpty(TwoDigitCode1) && TwoDigitCode1.Trim().Length == 2 && string.IsNullOrEmpty(TwoDigitCode2))
             {
                 var chars = TwoDigitCode1.Trim().ToCharArray();
                 TwoDigitCode1 = chars[0].ToString();
@@ -262,11 +262,10 @@ namespace Solviren.App.Desktop.Pages.Registration
             ErrorMessage = string.Empty;
             SetTwoDigitCode();
             if (!ValidateInput()) return;
-            // Fetched outside the try, so an exception here leaves the command without the history
-            // record or busy state below.
-            var selectedUser = await _userService.GetUserByUserIdAsync(UserId).ConfigureAwait(true);
+            UserModel? selectedUser = null;
             try
             {
+                selectedUser = await _userService.GetUserByUserIdAsync(UserId).ConfigureAwait(true);
                 SetBusyState(true);
                 var authenticationResult = await _userService.FinalLoginVerificationAsync(TwoDigitCode.Trim(), AuthenticationCode, UserId, GlobalVariables.OrgCodeTwoFact).ConfigureAwait(true);
                 if (!authenticationResult.IsSuccess)
@@ -293,10 +292,17 @@ namespace Solviren.App.Desktop.Pages.Registration
             }
             catch (Exception ex)
             {
-                // After an exception a failed history record is kept and the page stays open. The
-                // session timer keeps running, so expiry can still redirect.
+                // After an exception a failed history record is kept where it can be and the page
+                // stays open. The session timer keeps running, so expiry can still redirect.
                 _appLogger.LogError(ex, "Error at 2FA registration");
-                await SaveAuthHistoryAsync(selectedUser, ex.Message, Status.Failed).ConfigureAwait(true);
+                try
+                {
+                    await SaveAuthHistoryAsync(selectedUser!, ex.Message, Status.Failed).ConfigureAwait(true);
+                }
+                catch (Exception historyEx)
+                {
+                    _appLogger.LogError(historyEx, "Error at 2FA registration");
+                }
                 ErrorMessage = ex.Message;
             }
             finally
@@ -309,7 +315,7 @@ namespace Solviren.App.Desktop.Pages.Registration
         {
             // Stopping the timer keeps the expiry tick from redirecting again after this
             // navigation.
-            _twoDigitPageSessionTimer.Stop();
+            _twoDigitPageSessionTimer?.Stop();
             // Returns to Authentication marked as logged in. A display text of "Sales" gives the
             // greeting "Hello Sales,".
             var eventData = new PageReloadEventData

@@ -198,7 +198,7 @@ namespace Solviren.App.Desktop.Pages.Registration
             #region added for having support for firstcode length inclide of 2 as well
             // Two characters typed or pasted into box 1 while box 2 is empty are split: "47"
             // becomes "4" and "7".
-            if (!String.IsNullOrEmpty(TwoDigitCode1) && TwoDigitCode1.Length == TwoDigitLength && String.IsNullOrEmpty(TwoDigitCode2))
+            if (!String.IsNullOrEmpty(TwoDigitCode1) && TwoDigitCode1.Trim().Length == TwoDigitLength && String.IsNullOrEmpty(TwoDigitCode2))
             {
                 char[] twodigit = TwoDigitCode1.Trim().ToCharArray();
                 TwoDigitCode1 = twodigit[0].ToString();
@@ -261,11 +261,10 @@ namespace Solviren.App.Desktop.Pages.Registration
                 TextChanged();
                 if (ValidateForm())
                 {
-                    // Fetched before the try, so an exception here skips the logging and history
-                    // in the catch.
-                    Solviren.App.Desktop.Services.Models.UserModel selectedUser = await _userService.GetUserByUserIdAsync(UserId).ConfigureAwait(true);
+                    Solviren.App.Desktop.Services.Models.UserModel? selectedUser = null;
                     try
                     {
+                        selectedUser = await _userService.GetUserByUserIdAsync(UserId).ConfigureAwait(true);
                         SetBusyState(true);
                         var authResult = await _userService.FinalLoginVerificationAsync(TwoDigitCode.Trim(), AuthenticationCode, UserId, GlobalVariables.OrgCodeTwoFact).ConfigureAwait(true);
                         // On rejection the message shows for 2 seconds before navigating back, and
@@ -295,10 +294,17 @@ namespace Solviren.App.Desktop.Pages.Registration
                     }
                     catch (Exception ex)
                     {
-                        // Records a failed history entry and shows the exception text; the page
-                        // stays open and the session timer is not stopped here.
+                        // Records a failed history entry where it can and shows the exception
+                        // text; the page stays open and the session timer is not stopped here.
                         _appLogger.LogError(ex, "Error at 2FA registration");
-                        await AddAuthHistoryAsync(selectedUser, ex.Message, Status.Failed).ConfigureAwait(true);
+                        try
+                        {
+                            await AddAuthHistoryAsync(selectedUser!, ex.Message, Status.Failed).ConfigureAwait(true);
+                        }
+                        catch (Exception historyEx)
+                        {
+                            _appLogger.LogError(historyEx, "Error at 2FA registration");
+                        }
                         ErrorMessage = ex.Message;
                     }
                     finally

@@ -99,6 +99,7 @@ namespace Solviren.App.Desktop.Pages.Registration
             catch (Exception ex)
             {
                 SetBusyState(false);
+                ErrorMessage = Resource.ResourceFile.Error_AnUnhandledErrorOccured;
                 _appLogger.LogError("Error at Winhello: {Message}", ex.Message);
             }
             finally

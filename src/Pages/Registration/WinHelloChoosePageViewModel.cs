@@ -100,7 +100,7 @@ namespace Solviren.App.Desktop.Pages.Registration
                 var base64PublicKey = Convert.ToBase64String(publicKeyBytes);
                 await LoginRegistrationAsync(base64PublicKey).ConfigureAwait(true);
             }
-            catch (Exception ex) { SetBusyState(false); _appLogger.LogError("Error at Winhello: {Message}", ex.Message); }
+            catch (Exception ex) { SetBusyState(false); IsWinhelloSubmitButtonEnabled = true; ErrorMessage = ResourceFile.Error_AnUnhandledErrorOccured; _appLogger.LogError("Error at Winhello: {Message}", ex.Message); }
             finally
             {
                 WindowsHello.IsInProgress = false;
@@ -111,7 +111,8 @@ namespace Solviren.App.Desktop.Pages.Registration
         /// </summary>
         private async Task LoginRegistrationAsync(string publicKeyBytes)
         {
-            // This stays disabled until LoadSettingsPage re-enables it after the toaster timer.
+            // This stays disabled until a failure below, or LoadSettingsPage after the toaster
+            // timer, re-enables it.
             IsWinhelloSubmitButtonEnabled = false;
             var userToRegister = new UserRegistrationRequest();
             userToRegister.UserName = Email;
@@ -126,6 +127,7 @@ namespace Solviren.App.Desktop.Pages.Registration
             if (!userRegistration.IsSuccess)
             {
                 ErrorMessage = userRegistration.ErrorMessage;
+                IsWinhelloSubmitButtonEnabled = true;
                 SetBusyState(false);
                 return;
             }
