@@ -409,7 +409,7 @@ public class UserService : IUserService
             ZID = loggedInUser.ZID.ToString(),
             TimeStamp = Timestamp,
             Signature = SignData($"{loggedInUser.SUID}||{loggedInUser.ZID}||{authCode.ToUpper()}||{validationCode}||{tmporgCode}||{Timestamp}", EncryptionHelper.Decrypt(loggedInUser.KeyPair, loggedInUser.UserName + ":" + loggedInUser.Password)),
-            OrgCode = orgCode,
+            OrgCode = tmporgCode,
             TimestampVerify = true
         };
 

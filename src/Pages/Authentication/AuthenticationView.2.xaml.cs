@@ -34,14 +34,14 @@ namespace Solviren.App.Desktop.Pages.Authentication
 
         private void orgListView_Loaded(object sender, RoutedEventArgs e)
         {
-            // The container is looked up before the selection is reset to the first item, so focus
-            // goes to the previously selected item's container, if any.
-            ListViewItem item =
-                orgListView.ItemContainerGenerator.ContainerFromItem(orgListView.SelectedItem) as ListViewItem;
+            // The container is looked up after the selection is reset to the first item, so focus
+            // goes to that item's container, if any.
             if (orgListView.Items.Count > 0)
             {
                 orgListView.SelectedIndex = 0;
             }
+            ListViewItem item =
+                orgListView.ItemContainerGenerator.ContainerFromItem(orgListView.SelectedItem) as ListViewItem;
 
             // Focus the selected ListViewItem.
             if (item != null)

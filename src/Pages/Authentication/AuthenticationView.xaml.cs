@@ -37,11 +37,11 @@ namespace Solviren.App.Desktop.Pages.Authentication
         }
         private void ListView1_Loaded(object sender, RoutedEventArgs e)
         {
-            var item = orgListView.ItemContainerGenerator.ContainerFromItem(orgListView.SelectedItem) as ListViewItem;
             if (orgListView.Items.Count > 0)
             {
                 orgListView.SelectedIndex = 0;
             }
+            var item = orgListView.ItemContainerGenerator.ContainerFromItem(orgListView.SelectedItem) as ListViewItem;
             if (item != null)
             {
                 item.Focus();

@@ -205,6 +205,7 @@ public class AuthenticationViewModel : ViewModelBase
                     AuthenticationCode = GlobalVariables.UrlParameterAuthCode;
                     IsAuthCodeEnabled = false;
                     await AuthenticateAsync();
+                    IsAuthCodeEnabled = true;
                     SetBusyState(false);
                     GlobalVariables.UrlParameterAuthCode = String.Empty;
                 }
@@ -350,9 +351,9 @@ public class AuthenticationViewModel : ViewModelBase
             Pass1 = Pass1[0].ToString();
             return;
         }
-        // A six-character paste into the first box is spread across all six boxes, e.g. "482913"
-        // gives Pass1 "4" through Pass6 "3".
-        if (!string.IsNullOrEmpty(Pass1) && Pass1.Length == 6)
+        // A paste of six characters once trimmed into the first box is spread across all six
+        // boxes, e.g. "482913" gives Pass1 "4" through Pass6 "3".
+        if (!string.IsNullOrEmpty(Pass1) && Pass1.Trim().Length == 6)
         {
             var passArr = Pass1.Trim().ToCharArray();
             Pass1 = passArr[0].ToString();
@@ -486,6 +487,7 @@ public class AuthenticationViewModel : ViewModelBase
             // Result 75 shows the organisation list; any other result shows the code view.
             IsOrgListVisible = IntialAuthenticationResponse.ResultCode == 75;
             IsAuthStackVisible = !IsOrgListVisible;
+            EnableSubmitButton();
             // Source "WEBAUTHN" selects the registration page, and any other source selects the
             // authentication page. The lines below still run after the redirect event is
             // published.

@@ -299,14 +299,14 @@ namespace Solviren.App.Desktop.Pages.Authentication
             var focus = false;
 
             // Two to five characters in the first box are cut back to the first one, and focus
-            // does not move. Exactly six, as in a paste, are spread across the boxes: "123456"
-            // gives Pass1 "1" through Pass6 "6". Longer input is not split.
+            // does not move. Exactly six once trimmed, as in a paste, are spread across the boxes:
+            // "123456" gives Pass1 "1" through Pass6 "6". Longer input is not split.
             if (!string.IsNullOrEmpty(Pass1) && Pass1.Length > 1 && Pass1.Length < 6)
             {
                 Pass1 = Pass1[0].ToString();
                 return;
             }
-            else if (!string.IsNullOrEmpty(Pass1) && Pass1.Length == 6)
+            else if (!string.IsNullOrEmpty(Pass1) && Pass1.Trim().Length == 6)
             {
                 var chars = Pass1.Trim().ToCharArray();
                 Pass1 = chars[0].ToString();
@@ -428,6 +428,7 @@ namespace Solviren.App.Desktop.Pages.Authentication
                 // Code entry stays disabled while a deep-link code is being submitted.
                 IsAuthCodeEnabled = false;
                 await AuthenticateAsync();
+                IsAuthCodeEnabled = true;
                 SetBusyState(false);
                 GlobalVariables.UrlParameterAuthCode = string.Empty;
             }
@@ -573,6 +574,7 @@ namespace Solviren.App.Desktop.Pages.Authentication
             // check on the next submit.
             IsOrgListVisible = response.Code == "USER_EXIST_IN_MULTIPLE_ORGANIZATION" && !response.IsSuccess;
             IsAuthStackVisible = !IsOrgListVisible;
+            ButtonIsEnabled();
         }
 
         private void HandleRsaVerificationCondition(AuthentcationResult response)

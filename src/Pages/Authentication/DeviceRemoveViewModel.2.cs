@@ -150,6 +150,7 @@ namespace Solviren.App.Desktop.Pages.Authentication;
                         var count = await _userService.GetUsersCountAsync().ConfigureAwait(true);
                         RaiseLoginEvent();
                         RaisePageRedirectEvent(count);
+                        return;
                     }
                     ErrorMessage = DeviceDeleteFromDesktopResponse.ErrorMessage ?? "";
                     SetBusyState(false);

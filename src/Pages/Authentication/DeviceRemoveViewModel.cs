@@ -249,6 +249,7 @@ public class DeviceRemoveViewModel : ViewModelBase
                     UserLogoutEvent();
 
                     RevokeDeviceLogoutEvent(usercount);
+                    return;
                 }
 
                 ErrorMessage = userRegistrationResponseDto.ErrorMessage ?? "";

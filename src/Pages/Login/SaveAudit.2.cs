@@ -800,8 +800,10 @@ namespace Solviren.App.Desktop.Pages.Login
             }
             catch (Exception ex)
             {
-                // On failure only UserName is cleared. _users keeps its previous value.
+                // On failure UserName is cleared. _users keeps its previous value, or becomes empty
+                // when it had none.
                 UserName = string.Empty;
+                _users ??= new List<UserModel>();
 
                 _appLogger.LogError(ex, "Error at Load username");
             }
@@ -1341,8 +1343,8 @@ namespace Solviren.App.Desktop.Pages.Login
                     var value = await _validationService.HandleAppVersionAsync();
                     LatestVersion = value.Version.Latest;
                     MinVersion = value.Version.Min;
-                    var minVersion = value.Version.Min.CompareTo(appVersion);
-                    var latestVersion = appVersion.CompareTo(value.Version.Latest);
+                    var minVersion = System.Version.Parse(value.Version.Min).CompareTo(System.Version.Parse(appVersion));
+                    var latestVersion = System.Version.Parse(appVersion).CompareTo(System.Version.Parse(value.Version.Latest));
                     // The app is at or above the minimum but below the latest: the
                     // update-available panel shows. The minimum is above the app: the
                     // minimum-version panel shows. Both return false. For example, min "1.2.0",

@@ -243,6 +243,7 @@ public class SaveAudit : PasscodeViewModelBase
         catch (Exception ex)
         {
             UserName = string.Empty;
+            _users ??= new List<UserModel>();
             _appLogger.LogError(ex, "Error at Load username");
         }
     }
@@ -687,7 +688,8 @@ public class SaveAudit : PasscodeViewModelBase
         await LoadUserNameAsync().ConfigureAwait(true);
 
         // The text box is used when there are zero users or one user, and the dropdown otherwise.
-        // This needs _users to be set, and LoadUserNameAsync sets it only for a non-null result.
+        // This needs _users to be set, which LoadUserNameAsync does, to an empty list when it
+        // fails before any load succeeded.
         IsUserTextBoxEnabled = _users.Count == 1 || !_users.Any(); // If no user, allow typing
         DropDownVisibility = !IsUserTextBoxEnabled;
 

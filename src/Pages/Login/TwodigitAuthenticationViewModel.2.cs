@@ -235,9 +235,9 @@ namespace Solviren.App.Desktop.Pages.Login
             var textboxName = (string)name;
             var isMove = false;
 
-            // Handles two characters pasted into the first box while the second is empty. "47"
-            // becomes "4" and "7".
-            if (!string.IsNullOrEmpty(TwoDigitCode1) && TwoDigitCode1.Length == TwoDigitLength && string.IsNullOrEmpty(TwoDigitCode2))
+            // Handles two characters, once trimmed, pasted into the first box while the second is
+            // empty. "47" becomes "4" and "7".
+            if (!string.IsNullOrEmpty(TwoDigitCode1) && TwoDigitCode1.Trim().Length == TwoDigitLength && string.IsNullOrEmpty(TwoDigitCode2))
             {
                 var digits = TwoDigitCode1.Trim().ToCharArray();
                 TwoDigitCode1 = digits[0].ToString();
@@ -286,8 +286,8 @@ namespace Solviren.App.Desktop.Pages.Login
                 return false;
             }
 
-            // Letters, or fewer than two characters, give the same message.
-            if (TwoDigitCode.Any(c => char.IsLetter(c)) || TwoDigitCode.Length < TwoDigitLength)
+            // Non-digits, or fewer than two characters, give the same message.
+            if (TwoDigitCode.Trim().Any(c => !char.IsDigit(c)) || TwoDigitCode.Length < TwoDigitLength)
             {
                 ErrorMessage = "Code should be 2 digits";
                 return false;
@@ -308,12 +308,11 @@ namespace Solviren.App.Desktop.Pages.Login
                 return;
 
             ErrorMessage = string.Empty;
-            // This lookup is outside the try, so its failures skip the catch below and write no
-            // history.
-            var selectedUser = await _userService.GetUserByUserIdAsync(UserId).ConfigureAwait(true);
-            OrgEmail = selectedUser.OrgEmail;
+            UserModel? selectedUser = null;
             try
             {
+                selectedUser = await _userService.GetUserByUserIdAsync(UserId).ConfigureAwait(true);
+                OrgEmail = selectedUser.OrgEmail;
                 SetBusyState(true);
                 var result = await _userService.FinalLoginVerificationAsync(TwoDigitCode.Trim(), AuthenticationCode, UserId, GlobalVariables.OrgCodeTwoFact).ConfigureAwait(true);
                 // On a rejected code the timer is stopped so it cannot redirect a second time. The
@@ -346,10 +345,17 @@ namespace Solviren.App.Desktop.Pages.Login
             catch (Exception e)
             {
                 SetBusyState(false);
-                // On an exception, only the message is logged and a Failed history row is saved.
-                // The page stays open and the timer keeps running.
+                // On an exception, only the message is logged and a Failed history row is saved
+                // where it can be. The page stays open and the timer keeps running.
                 _appLogger.LogError("Error at 2FA: {message}", e.Message);
-                await SaveAuthHistoryAsync(selectedUser, e.Message, Status.Failed).ConfigureAwait(true);
+                try
+                {
+                    await SaveAuthHistoryAsync(selectedUser!, e.Message, Status.Failed).ConfigureAwait(true);
+                }
+                catch (Exception historyEx)
+                {
+                    _appLogger.LogError("Error at 2FA: {message}", historyEx.Message);
+                }
                 ErrorMessage = e.Message;
             }
         }
@@ -425,6 +431,7 @@ namespace Solviren.App.Desktop.Pages.Login
         {
             try
             {
+                _twoDigitPageSessionTimer?.Stop();
                 _twoDigitPageSessionTimer = new DispatcherTimer();
                 // TwofactorSession is read as seconds, so 90 gives a 90-second expiry. A value
                 // that cannot be converted or set is only logged, and no timer runs.

@@ -201,11 +201,11 @@ namespace Solviren.App.Desktop.Pages.Login
             this.HandleKeyDown();
             string source = (string)e;
             bool shoulMoveToNext = false;
-            // Two characters in the first box while the second is empty means a paste: "12"
-            // becomes "1" and "2". TwoDigitCode was combined before this split, and it holds the
-            // same two characters.
+            // Two characters in the first box once trimmed, while the second is empty, means a
+            // paste: "12" becomes "1" and "2". TwoDigitCode was combined before this split, and it
+            // holds the same characters.
             if (!string.IsNullOrEmpty(TwoDigitCode1)
-                 && TwoDigitCode1.Length == TwoDigitLength
+                 && TwoDigitCode1.Trim().Length == TwoDigitLength
                  && string.IsNullOrEmpty(TwoDigitCode2))//pasted scenario
             {
                 char[] text = TwoDigitCode1.Trim().ToCharArray();
@@ -250,7 +250,7 @@ namespace Solviren.App.Desktop.Pages.Login
                 ErrorMessage = ResourceFile.Twodigitscodecannotbeleftempty;
                 return false;
             }
-            else if (TwoDigitCode.Any(e => char.IsLetter(e)) || TwoDigitCode.Length < TwoDigitLength)
+            else if (TwoDigitCode.Trim().Any(e => !char.IsDigit(e)) || TwoDigitCode.Length < TwoDigitLength)
             {
                 ErrorMessage = "Code should be 2 digits";
                 return false;
@@ -272,11 +272,12 @@ namespace Solviren.App.Desktop.Pages.Login
             if (await CheckInternet())
             {
                 ErrorMessage = string.Empty;
-                // The user is fetched again so the history and audit logs use current user data.
-                UserModel selectedUser = await _userService.GetUserByUserIdAsync(UserId).ConfigureAwait(true);
-                OrgEmail = selectedUser.OrgEmail;
+                UserModel? selectedUser = null;
                 try
                 {
+                    // The user is fetched again so the history and audit logs use current user data.
+                    selectedUser = await _userService.GetUserByUserIdAsync(UserId).ConfigureAwait(true);
+                    OrgEmail = selectedUser.OrgEmail;
                     SetBusyState(true);
                     AuthentcationResult successModel = await _userService.FinalLoginVerificationAsync(TwoDigitCode.Trim(), AuthenticationCode, UserId, GlobalVariables.OrgCodeTwoFact).ConfigureAwait(true);
                     if (!successModel.IsSuccess)
@@ -314,7 +315,14 @@ namespace Solviren.App.Desktop.Pages.Login
                     SetBusyState(false);
                     _appLogger.LogError("Error at 2FA: {message}", ex.Message);
 
-                    await AddAuthHistoryLog(selectedUser, ex.Message, Status.Failed).ConfigureAwait(true);
+                    try
+                    {
+                        await AddAuthHistoryLog(selectedUser!, ex.Message, Status.Failed).ConfigureAwait(true);
+                    }
+                    catch (Exception historyEx)
+                    {
+                        _appLogger.LogError("Error at 2FA: {message}", historyEx.Message);
+                    }
                     ErrorMessage = ex.Message;
 
                 }

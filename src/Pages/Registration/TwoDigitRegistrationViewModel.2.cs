@@ -247,7 +247,7 @@ namespace Solviren.App.Desktop.Pages.Registration
                 ErrorMessage = "Two digits code cannot be left empty";
                 return false;
             }
-            if (TwoDigitCode.Any((char c) => char.IsLetter(c)) || TwoDigitCode.Length < 2)
+            if (TwoDigitCode.Trim().Any((char c) => !char.IsDigit(c)) || TwoDigitCode.Length < 2)
             {
                 ErrorMessage = "Code should be 2 digits";
                 return false;

@@ -242,7 +242,7 @@ namespace Solviren.App.Desktop.Pages.Registration
                 ErrorMessage = _resource.Twodigitscodecannotbeleftempty;
                 return false;
             }
-            else if (TwoDigitCode.Any(char.IsLetter) || TwoDigitCode.Length < TwoDigitLength)
+            else if (TwoDigitCode.Trim().Any(c => !char.IsDigit(c)) || TwoDigitCode.Length < TwoDigitLength)
             {
                 ErrorMessage = "Code should be 2 digits";
                 return false;
