@@ -69,11 +69,11 @@ namespace Solviren.App.Desktop.Services
                 }
                 user = await UpdateUserwithSoftLock(user.Id).ConfigureAwait(true);
 
-                if (user.FailedLogin < 2)
+                if (user.FailedLogin < messageLimit)
                 {
                     throw new UserException("Invalid PIN");
                 }
-                else if (user.FailedLogin >= 2 && user.FailedLogin < GlobalVariables.UserLoginFailed)
+                else if (user.FailedLogin >= messageLimit && user.FailedLogin < GlobalVariables.UserLoginFailed)
                 {
                     throw new UserException(String.Join(" ", string.Format(ResourceFile.Message_LoginFailedAttempt, GlobalVariables.UserLoginFailed - user.FailedLogin, GlobalVariables.UserLockoutMinutes)));
                 }
