@@ -54,12 +54,6 @@ public class ApplicationIdleService : IApplicationIdleService
         _idleTimer = null;
     }
 
-    [Obsolete("Use LogoutIdleTimer instead.")]
-    public void logoutIdleTimer()
-    {
-        LogoutIdleTimer();
-    }
-
     /// <summary>
     /// Logs out when idleTime has reached the limit; otherwise looks again when it would.
     /// </summary>

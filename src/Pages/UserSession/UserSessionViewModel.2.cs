@@ -49,7 +49,7 @@ namespace Solviren.App.Desktop.Pages.UserSession
                 // The auth code and timers are cleared before the status update, so they stay
                 // cleared even if that call throws.
                 GlobalVariables.UrlParameterAuthCode = string.Empty;
-                _applicationIdleService.logoutIdleTimer();
+                _applicationIdleService.LogoutIdleTimer();
                 MaxSessionTimerStopEvent();
                 ErrorMessage = string.Empty;
                 // If this throws, no events are published; the user sees a popup and stays here.

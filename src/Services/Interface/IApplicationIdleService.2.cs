@@ -4,6 +4,6 @@ namespace Solviren.App.Desktop.Services.Interface {
         /// Call InitializeIdleSession to set up idle tracking before relying on idle logout.
         /// </summary>
         void InitializeIdleSession();
-        void logoutIdleTimer();
+        void LogoutIdleTimer();
     }
 }
