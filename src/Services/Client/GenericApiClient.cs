@@ -21,7 +21,7 @@ public class GenericApiClient : IGenericApiClient
     public async Task<T> GetAsync<T>(string Uri)
     {
         using var request = new HttpRequestMessage(HttpMethod.Get, Uri);
-        AddValues(request);
+        AddDefaultHeaders(request);
 
         var response = await _client.SendAsync(request).ConfigureAwait(true);
         // The body is read before the status check so that the error text can be passed to
@@ -40,7 +40,7 @@ public class GenericApiClient : IGenericApiClient
 
         using var request = new HttpRequestMessage(HttpMethod.Post, apiUrl);
         request.Content = new StringContent(serialized, Encoding.UTF8, "application/json");
-        AddValues(request);
+        AddDefaultHeaders(request);
 
         var response = await _client.SendAsync(request).ConfigureAwait(false);
         var responseString = await response.Content.ReadAsStringAsync();
@@ -67,7 +67,7 @@ public class GenericApiClient : IGenericApiClient
         request.Headers.Add("x-signature", signature);
         // This call must come after the signature headers so that the signed x-timestamp is the
         // one sent.
-        AddValues(request);
+        AddDefaultHeaders(request);
 
         var response = await _client.SendAsync(request).ConfigureAwait(false);
         var responseString = await response.Content.ReadAsStringAsync().ConfigureAwait(false);
@@ -88,7 +88,7 @@ public class GenericApiClient : IGenericApiClient
         request.Content = new StringContent(serialized, Encoding.UTF8, "application/json");
         request.Headers.Add("x-timestamp", timestamp);
         request.Headers.Add("x-signature", signature);
-        AddValues(request);
+        AddDefaultHeaders(request);
 
         var response = await _client.SendAsync(request).ConfigureAwait(false);
         var responseString = await response.Content.ReadAsStringAsync().ConfigureAwait(false);
@@ -99,7 +99,7 @@ public class GenericApiClient : IGenericApiClient
         return JsonConvert.DeserializeObject<Tout>(responseString);
     }
 
-    private static void AddValues(HttpRequestMessage request)
+    private static void AddDefaultHeaders(HttpRequestMessage request)
     {
         var version = FileVersionInfo.GetVersionInfo(Assembly.GetExecutingAssembly().Location).ProductVersion;
         var timestamp = LoginRequestSigner.CreateTimestamp(DateTimeOffset.UtcNow);
@@ -143,7 +143,7 @@ public class GenericApiClient : IGenericApiClient
 
         using var request = new HttpRequestMessage(HttpMethod.Post, apiUrl);
         request.Content = new StringContent(serialized, Encoding.UTF8, "application/json");
-        AddValues(request);
+        AddDefaultHeaders(request);
 
         var response = await _client.SendAsync(request).ConfigureAwait(false);
         return response.IsSuccessStatusCode;
