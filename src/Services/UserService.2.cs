@@ -67,7 +67,7 @@ public class UserService : IUserService
 
         //these methods for final release
         await ResetSoftLock(user);
-        var usercheck = UpdateUserwithSoftLock(user.Id);
+        var usercheck = ReloadUserAsync(user.Id);
         if (usercheck.Result.SoftLockTime != null)
         {
             int diff = -(int)(Math.Round((DateTime.Now - usercheck.Result.SoftLockTime.Value.AddMinutes(GlobalVariables.UserLockoutMinutes)).TotalMinutes));
@@ -78,11 +78,11 @@ public class UserService : IUserService
         if (password != user.Password)
         {
             await _userRepository.UpdateUserFailedLoginFlagAsync(user.Id).ConfigureAwait(true);
-            if (UpdateUserwithSoftLock(user.Id).Result.FailedLogin == GlobalVariables.UserLoginFailed)
+            if (ReloadUserAsync(user.Id).Result.FailedLogin == GlobalVariables.UserLoginFailed)
             {
                 await _userRepository.UpdateUserLockOutTimeFlagAsync(user.Id).ConfigureAwait(true);
             }
-            var updatedUsername = UpdateUserwithSoftLock(user.Id);
+            var updatedUsername = ReloadUserAsync(user.Id);
             if (updatedUsername.Result.FailedLogin < messageLimit)
             {
 
@@ -143,7 +143,7 @@ public class UserService : IUserService
     /// <param name="userid"></param>
     /// <returns></returns>
     /// <exception cref="UserException"></exception>
-    public async Task<UserEntity?> UpdateUserwithSoftLock(int userid)
+    public async Task<UserEntity?> ReloadUserAsync(int userid)
     {
 
         var user = await _userRepository.GetUserByIdTrackingAsync(userid).ConfigureAwait(true) ?? throw new UserException("no user found");

@@ -49,7 +49,7 @@ namespace Solviren.App.Desktop.Services
 
             await ResetSoftLock(user);
 
-            user = await UpdateUserwithSoftLock(user.Id).ConfigureAwait(true);
+            user = await ReloadUserAsync(user.Id).ConfigureAwait(true);
 
             if (user.SoftLockTime != null)
             {
@@ -61,13 +61,13 @@ namespace Solviren.App.Desktop.Services
             if (password != user.Password)
             {
                 await _userRepository.UpdateUserFailedLoginFlagAsync(user.Id).ConfigureAwait(true);
-                user = await UpdateUserwithSoftLock(user.Id).ConfigureAwait(true);
+                user = await ReloadUserAsync(user.Id).ConfigureAwait(true);
 
                 if (user.FailedLogin == GlobalVariables.UserLoginFailed)
                 {
                     await _userRepository.UpdateUserLockOutTimeFlagAsync(user.Id).ConfigureAwait(true);
                 }
-                user = await UpdateUserwithSoftLock(user.Id).ConfigureAwait(true);
+                user = await ReloadUserAsync(user.Id).ConfigureAwait(true);
 
                 if (user.FailedLogin < messageLimit)
                 {
@@ -122,7 +122,7 @@ namespace Solviren.App.Desktop.Services
             }
         }
 
-        public async Task<UserEntity> UpdateUserwithSoftLock(int userid)
+        public async Task<UserEntity> ReloadUserAsync(int userid)
         {
             var user = await _userRepository.GetUserByIdTrackingAsync(userid).ConfigureAwait(true);
 
