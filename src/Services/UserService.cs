@@ -242,9 +242,9 @@ namespace Solviren.App.Desktop.Services
                 OrgCode = orgCode
             };
 
-            var encryptiondecryptionKey = EncryptionHelper.Decrypt(userEntity.KeyPair, userEntity.UserName + ":" + userEntity.Password);
+            var privateKey = EncryptionHelper.Decrypt(userEntity.KeyPair, userEntity.UserName + ":" + userEntity.Password);
 
-            var response = await _scrampleApiClient.UserInitialAuthenticationAsync(userModel, orgCode, encryptiondecryptionKey).ConfigureAwait(true);
+            var response = await _scrampleApiClient.UserInitialAuthenticationAsync(userModel, orgCode, privateKey).ConfigureAwait(true);
 
             var (isSuccess, loginResponse, errorCode, errorMessage) = ExtractError(response);
 
@@ -255,7 +255,7 @@ namespace Solviren.App.Desktop.Services
                     userModel.Confirm = "yes";
                     userModel.OrgCode = loginResponse.OrgCode;
                     var orgCodeSelect = string.IsNullOrWhiteSpace(loginResponse.OrgCode) ? userEntity.OrgCode : loginResponse.OrgCode;
-                    response = await _scrampleApiClient.ConfirmAuthentcationVerification(userModel, orgCodeSelect, encryptiondecryptionKey).ConfigureAwait(true);
+                    response = await _scrampleApiClient.ConfirmAuthentcationVerification(userModel, orgCodeSelect, privateKey).ConfigureAwait(true);
                     var (isConfirmSucccess, confirmResponse, confimErrorCode, confirmErrorMessage) = ExtractError(response);
 
                     return new AuthentcationResult()
@@ -368,8 +368,8 @@ namespace Solviren.App.Desktop.Services
                 SUID = userEntity.SUID.ToString(),
                 OrgCode = requestOrgCode
             };
-            var encryptiondecryptionKey = EncryptionHelper.Decrypt(userEntity.KeyPair, userEntity.UserName + ":" + userEntity.Password);
-            var response = await _scrampleApiClient.UserFinalAuthenticationAsync(model, requestOrgCode, encryptiondecryptionKey).ConfigureAwait(true);
+            var privateKey = EncryptionHelper.Decrypt(userEntity.KeyPair, userEntity.UserName + ":" + userEntity.Password);
+            var response = await _scrampleApiClient.UserFinalAuthenticationAsync(model, requestOrgCode, privateKey).ConfigureAwait(true);
 
             var (isSuccess, loginResponse, _, errorMessage) = ExtractError(response);
 
@@ -657,8 +657,8 @@ namespace Solviren.App.Desktop.Services
                 RequestZid = userEntity.ZID.ToString(),
                 action = "remove"
             };
-            var encryptiondecryptionKey = EncryptionHelper.Decrypt(userEntity.KeyPair, userEntity.UserName + ":" + userEntity.Password);
-            var response = await _scrampleApiClient.RemoveDeviceDeleteFromDesktopAsync(model, userEntity.OrgCode, encryptiondecryptionKey);
+            var privateKey = EncryptionHelper.Decrypt(userEntity.KeyPair, userEntity.UserName + ":" + userEntity.Password);
+            var response = await _scrampleApiClient.RemoveDeviceDeleteFromDesktopAsync(model, userEntity.OrgCode, privateKey);
             var (isSuccess, userRegistrationResponse, errorCode, _) = ExtractError(response);
             return new UserRegistrationResponseDto
             {
