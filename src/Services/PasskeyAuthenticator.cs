@@ -82,9 +82,9 @@ public class PasskeyAuthenticator : IPasskeyAuthenticator
             var credential = result.Credential;
             // A new random 32-byte challenge for each attempt, so an earlier signature cannot be
             // reused.
-            var refreshTokenChallenge = global::Windows.Security.Cryptography.CryptographicBuffer.GenerateRandom(ChallengeSizeBytes);
+            var challenge = global::Windows.Security.Cryptography.CryptographicBuffer.GenerateRandom(ChallengeSizeBytes);
 
-            var signResult = await credential.RequestSignAsync(refreshTokenChallenge);
+            var signResult = await credential.RequestSignAsync(challenge);
 
             // Handle the result
             if (signResult.Status != KeyCredentialStatus.Success)
@@ -103,7 +103,7 @@ public class PasskeyAuthenticator : IPasskeyAuthenticator
 
             var IsVerified = global::Windows.Security.Cryptography.Core.CryptographicEngine.VerifySignature(
                 keyAlgorithmProvider.ImportPublicKey(publicKeyBuffer, global::Windows.Security.Cryptography.Core.CryptographicPublicKeyBlobType.X509SubjectPublicKeyInfo),
-                refreshTokenChallenge,
+                challenge,
                 signResult.Result);
             if (!IsVerified)
             {
