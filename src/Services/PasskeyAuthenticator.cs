@@ -157,9 +157,7 @@ public class PasskeyAuthenticator : IPasskeyAuthenticator
             // The same base64 text is decoded again at login to import the key.
             global::Windows.Security.Cryptography.CryptographicBuffer.CopyToByteArray(result.Credential.RetrievePublicKey(), out var publicKey);
 
-            var publicKeyFromCredential = System.Convert.ToBase64String(publicKey);
-
-            user.WinHelloPubKey = publicKeyFromCredential;
+            user.WinHelloPubKey = System.Convert.ToBase64String(publicKey);
             user.AuthType = ResourceFile.WinHello;
             return await _userService.UpdateUserWinHelloPublickeyAsync(user) ? PasskeyResult.Ok(ResourceFile.YouareSuccessfullyRegisteredwithpasskey) : PasskeyResult.Fail(ResourceFile.PasskeyregistrationfailedPleasetry);
 

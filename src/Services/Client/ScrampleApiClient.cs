@@ -87,7 +87,7 @@ namespace Solviren.App.Desktop.Services.Client
             // The normalized organization goes into both the request body and the signing call.
             // Computing them separately could let the two differ.
             var normalizedOrganization = LoginRequestSigner.NormalizeOrganization(organization);
-            var verificationResponse = await _genericApiClient.PostSignedLoginAsync<VerifyValidationCodeRequest, HttpEnvelope<UserAuthenticateResponseModel>>(
+            return await _genericApiClient.PostSignedLoginAsync<VerifyValidationCodeRequest, HttpEnvelope<UserAuthenticateResponseModel>>(
                 UserFinalVerifyValidationUrl, new VerifyValidationCodeRequest
             {
                 UniqueId = authenticateRequestModel.AuthCode,
@@ -98,8 +98,6 @@ namespace Solviren.App.Desktop.Services.Client
                 },
                 normalizedOrganization,
                 privateKey);
-
-            return verificationResponse;
         },
         response => new HttpEnvelope<UserAuthenticateResponseModel> { Success = false, Error = new HttpEnvelopeError { Message = response.Message } });
 
