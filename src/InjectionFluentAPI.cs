@@ -78,7 +78,7 @@ namespace Solviren.App.Desktop
             //viewmodel
             services.AddTransient<MainViewModel>();
 
-            services.AddTransient<SaveAudit>();
+            services.AddTransient<LoginViewModel>();
             services.AddTransient<RegistrationViewModel>();
             services.AddTransient<AuthenticationViewModel>();
             services.AddTransient<ConfirmRegistrationViewModel>();

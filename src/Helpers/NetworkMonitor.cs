@@ -12,7 +12,7 @@ namespace Solviren.App.Desktop.Helpers
         private readonly ILogger _appLogger;
         public NetworkMonitor(ILoggerFactory logfactory)
         {
-            _appLogger = logfactory.CreateLogger(typeof(Pages.Login.SaveAudit));
+            _appLogger = logfactory.CreateLogger(typeof(Pages.Login.LoginViewModel));
             // Subscribe to network availability change event
             NetworkChange.NetworkAvailabilityChanged += NetworkChange_NetworkAvailabilityChanged;
         }

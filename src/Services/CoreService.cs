@@ -90,7 +90,7 @@ public class CoreService : ICoreService
         }
         else if (await _userService.GetUsersCountAsync().ConfigureAwait(true) > 0)
         {
-            ChangePage(app, GetPage(app, typeof(SaveAudit)));
+            ChangePage(app, GetPage(app, typeof(LoginViewModel)));
         }
         else
         {
@@ -109,7 +109,7 @@ public class CoreService : ICoreService
         var app = new AppDto { IsLoggedIn = isLoggedIn };
         var menu = isLoggedIn
             ? new[] { typeof(AuthenticationViewModel), typeof(HelpViewModel), typeof(DeviceRemoveViewModel), typeof(UserSessionViewModel) }
-            : new[] { typeof(SaveAudit), typeof(RegistrationViewModel), typeof(HelpViewModel) };
+            : new[] { typeof(LoginViewModel), typeof(RegistrationViewModel), typeof(HelpViewModel) };
         foreach (var pageType in menu)
         {
             app.MenuItems.Add((ViewModelBase)_serviceProvider.GetRequiredService(pageType));
@@ -125,7 +125,7 @@ public class CoreService : ICoreService
     {
         var pageType = e.AppPage switch
         {
-            AppPage.Login => typeof(SaveAudit),
+            AppPage.Login => typeof(LoginViewModel),
             AppPage.Authentication => typeof(AuthenticationViewModel),
             AppPage.Registration or AppPage.UserRegistration or AppPage.AddUserRegistration => typeof(RegistrationViewModel),
             AppPage.UserReg or AppPage.RegistrationConfirm => typeof(ConfirmRegistrationViewModel),

@@ -50,7 +50,7 @@ namespace Solviren.App.Desktop.Pages.Login
 
         private void PinBox_Changed(object sender, RoutedEventArgs e)
         {
-            if (DataContext is SaveAudit viewModel)
+            if (DataContext is LoginViewModel viewModel)
             {
                 PinBoxHelper.CopyFromBox(sender, viewModel, viewModel.PassChanged);
             }

@@ -24,7 +24,7 @@ namespace Solviren.App.Desktop.Pages.Login;
 /// View model for the login page. It handles account selection, six-box passcode entry, Windows
 /// Hello sign-in and registration, version check and session timeout.
 /// </summary>
-public class SaveAudit : PasscodeViewModelBase
+public class LoginViewModel : PasscodeViewModelBase
 {
     private readonly IEventAggregator _eventAggregator;
     private readonly IValidationService _validationService;
@@ -37,10 +37,10 @@ public class SaveAudit : PasscodeViewModelBase
     private string username;
     private string displayText;
 
-    public SaveAudit()
+    public LoginViewModel()
     {
     }
-    public SaveAudit(IUserService userService, IEventAggregator eventAggregator, ILoggerFactory logfactory, IAuditLogService auditLogService, IValidationService validationService, IUserRepository userRepository, IApplicationIdleService applicationIdleService, IPasskeyAuthenticator passkeyAuthenticator)
+    public LoginViewModel(IUserService userService, IEventAggregator eventAggregator, ILoggerFactory logfactory, IAuditLogService auditLogService, IValidationService validationService, IUserRepository userRepository, IApplicationIdleService applicationIdleService, IPasskeyAuthenticator passkeyAuthenticator)
     {
         _passkeyAuthenticator = passkeyAuthenticator;
         ImageSource = "\\Image\\Login-Icon.png";
@@ -57,7 +57,7 @@ public class SaveAudit : PasscodeViewModelBase
         _eventAggregator = eventAggregator;
         _validationService = validationService;
         _userRepository = userRepository;
-        _appLogger = logfactory.CreateLogger(typeof(SaveAudit));
+        _appLogger = logfactory.CreateLogger(typeof(LoginViewModel));
         SetBusyState(false);
         Name = ResourceFile.Menu_UserLogin;
         ShowHidePasswordImageSource = HideimageSource;

@@ -31,7 +31,7 @@ namespace Solviren.App.Desktop.Pages.Login
     /// <summary>
     /// Login page View Model Class
     /// </summary>
-    public class SaveAudit : ViewModelBase
+    public class LoginViewModel : ViewModelBase
     {
         private string _userName;
         private string _password;
@@ -91,14 +91,14 @@ namespace Solviren.App.Desktop.Pages.Login
         /// <summary>
         /// Parameter less constructor
         /// </summary>
-        public SaveAudit()
+        public LoginViewModel()
         {
         }
 
         /// <summary>
         /// Injectable Constructor for Dependency Injection
         /// </summary>
-        public SaveAudit(IUserService userService, IEventAggregator eventAggregator, ILoggerFactory logfactory, IAuditLogService auditLogService, IValidationService validationService, IUserRepository userRepository, IApplicationIdleService applicationIdleService)
+        public LoginViewModel(IUserService userService, IEventAggregator eventAggregator, ILoggerFactory logfactory, IAuditLogService auditLogService, IValidationService validationService, IUserRepository userRepository, IApplicationIdleService applicationIdleService)
         {
             ImageSource = @"\Image\Login-Icon.png";
             ActiveImageSource = @"\Image\active_login.png";
@@ -114,7 +114,7 @@ namespace Solviren.App.Desktop.Pages.Login
             _eventAggregator = eventAggregator;
             _validationService = validationService;
             _userRepository = userRepository;
-            _appLogger = logfactory.CreateLogger(typeof(SaveAudit));
+            _appLogger = logfactory.CreateLogger(typeof(LoginViewModel));
             SetBusyState(false);
             Name = ResourceFile.Menu_UserLogin;
             // Starts with the PIN masked: the hide image shows and the password box is visible.
