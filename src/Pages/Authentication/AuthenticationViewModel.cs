@@ -155,7 +155,7 @@ namespace Solviren.App.Desktop.Pages.Authentication
         {
             get
             {
-                return _authControlLoaded ?? (_authControlLoaded = new AsyncRelayCommand(AuthControlLoadedCommand));
+                return _authControlLoaded ?? (_authControlLoaded = new AsyncRelayCommand(AuthControlLoadedAsync));
             }
         }
 
@@ -168,7 +168,7 @@ namespace Solviren.App.Desktop.Pages.Authentication
             {
                 if (_textChanged == null)
                 {
-                    _textChanged = new RelayCommand(TextChangedCommand);
+                    _textChanged = new RelayCommand(OnTextChanged);
                 }
 
                 return _textChanged;
@@ -291,7 +291,7 @@ namespace Solviren.App.Desktop.Pages.Authentication
             }
         }
 
-        private void TextChangedCommand(object obj)
+        private void OnTextChanged(object obj)
         {
             ButtonIsEnabled();
 
@@ -404,7 +404,7 @@ namespace Solviren.App.Desktop.Pages.Authentication
             IsPopupOpen = false;
             AppWindowState = WindowState.Minimized;
         }
-        private async Task AuthControlLoadedCommand()
+        private async Task AuthControlLoadedAsync()
         {
             // IsMinimize is a one-shot request. It is cleared after use so the next load opens in
             // Normal state.

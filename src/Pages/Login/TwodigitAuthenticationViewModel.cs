@@ -116,7 +116,7 @@ namespace Solviren.App.Desktop.Pages.Login
 
         public ICommand TextChangedCommand
         {
-            get => _textChangedCommand ?? (_textChangedCommand = new RelayCommand(KeyDownMethod));
+            get => _textChangedCommand ?? (_textChangedCommand = new RelayCommand(OnTextChanged));
         }
 
         public ICommand BackSpaceCommand
@@ -196,7 +196,7 @@ namespace Solviren.App.Desktop.Pages.Login
         }
 
 
-        private void KeyDownMethod(object e)
+        private void OnTextChanged(object e)
         {
             this.HandleKeyDown();
             string source = (string)e;
