@@ -35,7 +35,7 @@ namespace Solviren.App.Desktop.Pages.Authentication
             // Listening runs on the thread pool so the constructor does not wait on it.
             System.Threading.Tasks.Task.Run(() => StartServerAsync());
         }
-        private void ListView1_Loaded(object sender, RoutedEventArgs e)
+        private void orgListView_Loaded(object sender, RoutedEventArgs e)
         {
             if (orgListView.Items.Count > 0)
             {
@@ -69,7 +69,7 @@ namespace Solviren.App.Desktop.Pages.Authentication
 
             }
         }
-        private void TrackBox_TextChanged(object sender, TextChangedEventArgs e)
+        private void txtAuthenticationCode_TextChanged(object sender, TextChangedEventArgs e)
         {
             var codeLength = txtAuthenticationCode.Text.Length;
             // Only the length is compared, not the content. If the received code has 6 characters,
