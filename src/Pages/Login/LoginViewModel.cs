@@ -196,11 +196,11 @@ public class LoginViewModel : PasscodeViewModelBase
         SetMaxSessionTimer();
     }
     public ICommand CheckBoxUnCheckedCommand => _checkBoxUnCheckedCommand ??= new RelayCommand(l => OnWinHelloUnchecked(l));
-    private void OnWinHelloChecked(object l)
+    private void OnWinHelloChecked(object parameter)
     {
         IsWinHelloChecked = true;
     }
-    private void OnWinHelloUnchecked(object l)
+    private void OnWinHelloUnchecked(object parameter)
     {
         IsWinHelloChecked = false;
     }
@@ -370,9 +370,9 @@ public class LoginViewModel : PasscodeViewModelBase
         }
     }
 
-    private void PublishUserLogoutEvent(bool l)
+    private void PublishUserLogoutEvent(bool isLoggedIn)
     {
-        _eventAggregator.GetEvent<UserLogoutEvent>().Publish(l);
+        _eventAggregator.GetEvent<UserLogoutEvent>().Publish(isLoggedIn);
     }
     /// <summary>
     /// Sends the app back to the login page without showing the version page again.
@@ -1064,9 +1064,9 @@ public class LoginViewModel : PasscodeViewModelBase
     /// Backspace in a filled box clears it and keeps focus there. In an empty box it clears the
     /// previous box and moves focus back. Pass1 only clears itself.
     /// </summary>
-    private void OnBackSpace(object l)
+    private void OnBackSpace(object name)
     {
-        string currentControlName = (string)l;
+        string currentControlName = (string)name;
         bool shouldMoveFocus = false;
         switch (currentControlName)
         {
