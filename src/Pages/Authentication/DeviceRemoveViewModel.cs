@@ -139,7 +139,7 @@ public class DeviceRemoveViewModel : ViewModelBase
     /// </summary>
     private async Task PageLoadCommandHandler()
     {
-        await OrganizationUpdate();
+        await LoadLoggedInUserAsync();
     }
 
     /// <summary>
@@ -154,7 +154,7 @@ public class DeviceRemoveViewModel : ViewModelBase
     /// While revoking device, on complete this method removes the local user
     /// </summary>
     /// <returns></returns>
-    private async Task UpdateUserStatusToLogoutAsync()
+    private async Task RemoveLocalUserAsync()
     {
         // A tracked entity is fetched because it is handed to RemoveUserAsync. A missing user
         // means nothing is removed and no error is raised.
@@ -169,7 +169,7 @@ public class DeviceRemoveViewModel : ViewModelBase
     /// Loads the logged in user
     /// </summary>
     /// <returns></returns>
-    private async Task OrganizationUpdate()
+    private async Task LoadLoggedInUserAsync()
     {
         #region User
 
@@ -216,7 +216,7 @@ public class DeviceRemoveViewModel : ViewModelBase
 
                 // Order matters: the local user is removed and the logout status updated before
                 // the count is read, because the count picks the next page.
-                await UpdateUserStatusToLogoutAsync();
+                await RemoveLocalUserAsync();
 
                 await _userService.UpdateUsersLogoutStatusAsync().ConfigureAwait(true);
 
@@ -235,7 +235,7 @@ public class DeviceRemoveViewModel : ViewModelBase
                     // The server no longer knows this device, so the local user is still removed
                     // and signed out, as on success.
                     SetBusyState(false);
-                    await UpdateUserStatusToLogoutAsync();
+                    await RemoveLocalUserAsync();
 
                     ErrorMessage = userRegistrationResponseDto.ErrorMessage ?? "";
                     // The server's message stays visible for 2 seconds before the form is reset.
