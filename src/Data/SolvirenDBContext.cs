@@ -66,7 +66,7 @@ namespace Solviren.App.Desktop.Data
 
 
         /// <summary>
-        /// The supplied connection is used as is, so the file move in newSqliteConnection is
+        /// The supplied connection is used as is, so the file move in InitializeSQLiteConnection is
         /// skipped.
         /// </summary>
         public SolvirenDBContext(SqliteConnection sqliteConnection)
@@ -91,7 +91,7 @@ namespace Solviren.App.Desktop.Data
             var ownsConnection = connection == null;
             if (connection == null)
             {
-                connection = newSqliteConnection(DBHelper.SetDBName(_dbFile));
+                connection = InitializeSQLiteConnection(DBHelper.SetDBName(_dbFile));
             }
 
             optionsBuilder.UseSqlite(connection, ownsConnection);
@@ -103,7 +103,7 @@ namespace Solviren.App.Desktop.Data
             {
                 if (oldConnection == null)
                 {
-                    oldConnection = oldSqliteConnection(DBHelper.SetDBName(_dbFile));
+                    oldConnection = InitializeOldSQLiteConnection(DBHelper.SetDBName(_dbFile));
                 }
 
                 // Single quotes are doubled so the password stays inside the SQL literal.
@@ -135,7 +135,7 @@ namespace Solviren.App.Desktop.Data
             }
         }
 
-        private SqliteConnection newSqliteConnection(string path)
+        private SqliteConnection InitializeSQLiteConnection(string path)
         {
 
             string storedDirectoryPath = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
@@ -156,7 +156,7 @@ namespace Solviren.App.Desktop.Data
             }.ToString());
         }
 
-        private SqliteConnection oldSqliteConnection(string path)
+        private SqliteConnection InitializeOldSQLiteConnection(string path)
         {
             return new SqliteConnection(new SqliteConnectionStringBuilder
             {
