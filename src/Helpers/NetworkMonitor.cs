@@ -38,7 +38,7 @@ namespace Solviren.App.Desktop.Helpers
         {
             // Unrecognized, missing or null ProductName falls through to the demo endpoint, so a
             // typo in config silently targets demo.
-            string productapiUrl = getApiUrlbasedonProduct(ConfigurationSettings.AppSettings["ProductName"]);
+            string productapiUrl = GetApiUrlBasedOnProduct(ConfigurationSettings.AppSettings["ProductName"]);
 
             try
             {
@@ -71,7 +71,7 @@ namespace Solviren.App.Desktop.Helpers
         /// <summary>
         /// Matching is exact and case-sensitive; "Solviren" alone maps to production.
         /// </summary>
-        public static string getApiUrlbasedonProduct(string productName)
+        public static string GetApiUrlBasedOnProduct(string productName)
         {
             string productapiUrl;
             switch (productName)
