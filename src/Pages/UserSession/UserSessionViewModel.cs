@@ -58,7 +58,7 @@ namespace Solviren.App.Desktop.Pages.UserSession
                 ErrorMessage = string.Empty;
                 // If this throws, neither event is published; the popup shows and the view stays.
                 await _userService.UpdateUsersLogoutStatusAsync().ConfigureAwait(true);
-                GotoUserSessionPage();
+                PublishUserLogoutEvent();
                 ReloadPage();
             }
             catch (Exception ex)
@@ -82,7 +82,7 @@ namespace Solviren.App.Desktop.Pages.UserSession
             _eventAggregator.GetEvent<PageReloadEvent>().Publish(eventData);
         }
 
-        private void GotoUserSessionPage()
+        private void PublishUserLogoutEvent()
         {
             _eventAggregator.GetEvent<UserLogoutEvent>().Publish(false);
         }

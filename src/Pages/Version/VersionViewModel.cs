@@ -53,7 +53,7 @@ namespace Solviren.App.Desktop.Pages.Version
             {
                 var usersCount = await _userService.GetUsersCountAsync().ConfigureAwait(true);
                 // Logout is published before the page reload, so the reload request comes last.
-                GotoUserSessionPage();
+                PublishUserLogoutEvent();
                 ReloadPage(usersCount);
             }
             catch (Exception ex)
@@ -77,7 +77,7 @@ namespace Solviren.App.Desktop.Pages.Version
             _eventAggregator.GetEvent<PageReloadEvent>().Publish(eventData);
         }
 
-        private void GotoUserSessionPage()
+        private void PublishUserLogoutEvent()
         {
             _eventAggregator.GetEvent<UserLogoutEvent>().Publish(false);
         }
