@@ -8,7 +8,7 @@ namespace Solviren.App.Desktop.Data
         /// <summary>
         /// Puts dbName in ApplicationData, e.g. "app.db" gives "&lt;ApplicationData&gt;/app.db".
         /// </summary>
-        public static string SetDBName(string dbName) 
+        public static string GetDBPath(string dbName) 
             => string.Join("/", Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), dbName);
     }
 }

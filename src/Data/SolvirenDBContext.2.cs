@@ -151,7 +151,7 @@ namespace Solviren.App.Desktop.Data
             var ownsConnection = connection == null;
             if (connection == null)
             {
-                connection = InitializeSQLiteConnection(DBHelper.SetDBName(this._dbFile));
+                connection = InitializeSQLiteConnection(DBHelper.GetDBPath(this._dbFile));
             }
             optionsBuilder.UseSqlite(connection, ownsConnection);
 
@@ -162,7 +162,7 @@ namespace Solviren.App.Desktop.Data
             {
                 if (oldConnection == null)
                 {
-                    oldConnection = InitializeOldSQLiteConnection(DBHelper.SetDBName(this._dbFile));
+                    oldConnection = InitializeOldSQLiteConnection(DBHelper.GetDBPath(this._dbFile));
                 }
 
                 // Single quotes are doubled so the password stays one SQL string literal. Rekey

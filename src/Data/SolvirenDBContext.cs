@@ -91,7 +91,7 @@ namespace Solviren.App.Desktop.Data
             var ownsConnection = connection == null;
             if (connection == null)
             {
-                connection = InitializeSQLiteConnection(DBHelper.SetDBName(_dbFile));
+                connection = InitializeSQLiteConnection(DBHelper.GetDBPath(_dbFile));
             }
 
             optionsBuilder.UseSqlite(connection, ownsConnection);
@@ -103,7 +103,7 @@ namespace Solviren.App.Desktop.Data
             {
                 if (oldConnection == null)
                 {
-                    oldConnection = InitializeOldSQLiteConnection(DBHelper.SetDBName(_dbFile));
+                    oldConnection = InitializeOldSQLiteConnection(DBHelper.GetDBPath(_dbFile));
                 }
 
                 // Single quotes are doubled so the password stays inside the SQL literal.

@@ -116,7 +116,7 @@ public class DataStoreTests
     public void FileIsEncryptedAndRefusesAWrongPassword()
     {
         TestServices.Provider.GetRequiredService<SolvirenDBContext>();
-        string file = DBHelper.SetDBName(ConfigurationManager.AppSettings["Database"]!);
+        string file = DBHelper.GetDBPath(ConfigurationManager.AppSettings["Database"]!);
 
         Assert.NotEqual("SQLite format 3", Encoding.ASCII.GetString(File.ReadAllBytes(file), 0, 15));
         Assert.Throws<SqliteException>(() => new SolvirenDBContext(ConfigurationManager.AppSettings["Database"]!, "wrong password"));
@@ -133,7 +133,7 @@ public class DataStoreTests
 
         using var moved = new SolvirenDBContext("Rekeyed.db", DBPassword);
 
-        Assert.False(File.Exists(DBHelper.SetDBName(ConfigurationManager.AppSettings["OldDatabase"]!)));
+        Assert.False(File.Exists(DBHelper.GetDBPath(ConfigurationManager.AppSettings["OldDatabase"]!)));
         Assert.Equal("legacy", moved.User.Single().UserName);
     }
 }
