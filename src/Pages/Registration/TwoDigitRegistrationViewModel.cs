@@ -81,10 +81,9 @@ namespace Solviren.App.Desktop.Pages.Registration
         private ICommand _leftKeyPressedCommand;
         private ICommand _rightKeyPressedCommand;
         /// <summary>
-        /// Submit runs AuthControlLoad; despite its name, AuthControlLoaded only starts the session
-        /// timer.
+        /// Submit runs TwoDigitAuthenticateAsync; AuthControlLoaded only starts the session timer.
         /// </summary>
-        public ICommand TwoDigitCodeCommand => _twoDigitCodeCommand ?? (_twoDigitCodeCommand = new AsyncRelayCommand(AuthControlLoad));
+        public ICommand TwoDigitCodeCommand => _twoDigitCodeCommand ?? (_twoDigitCodeCommand = new AsyncRelayCommand(TwoDigitAuthenticateAsync));
 
         public ICommand AuthControlLoaded => _authControlLoaded ?? (_authControlLoaded = new RelayCommand(TwoDigitPageSessionTimer_Start));
         public ICommand TextChangedCommand
@@ -105,7 +104,7 @@ namespace Solviren.App.Desktop.Pages.Registration
             {
                 if (_backSpaceCommand == null)
                 {
-                    _backSpaceCommand = new RelayCommand(back);
+                    _backSpaceCommand = new RelayCommand(BackSpacePressed);
                 }
                 return _backSpaceCommand;
             }
@@ -141,7 +140,7 @@ namespace Solviren.App.Desktop.Pages.Registration
         /// <summary>
         /// The command parameter is the name of the box that received backspace.
         /// </summary>
-        private void back(object obj)
+        private void BackSpacePressed(object obj)
         {
             string propertyName = (string)obj;
             bool s = false;
@@ -182,16 +181,16 @@ namespace Solviren.App.Desktop.Pages.Registration
         /// Rebuilds the joined code, then enables submit only at exactly two characters: "4" plus
         /// "" stays disabled, "4" plus "7" enables it.
         /// </summary>
-        private void setNextFocus()
+        private void UpdateSubmitButtonState()
         {
-            TextChanged();
+            CombineTwoDigitCode();
             IsSubmitBtnEnable = TwoDigitCode.Trim().Length == TwoDigitLength ? true : false;
         }
         private void SetTwoDigitCode(object obj)
         {
             // Runs before the split below, so the submit state is computed from the box text as it
             // arrived.
-            setNextFocus();
+            UpdateSubmitButtonState();
             string propertyName = (string)obj;
             bool s = false;
 
@@ -252,13 +251,13 @@ namespace Solviren.App.Desktop.Pages.Registration
         /// <summary>
         /// Does nothing when CheckInternet reports no connection.
         /// </summary>
-        async Task AuthControlLoad()
+        async Task TwoDigitAuthenticateAsync()
         {
             if (await CheckInternet())
             {
                 ErrorMessage = string.Empty;
                 // Refreshes the joined code from the boxes so validation sees their current text.
-                TextChanged();
+                CombineTwoDigitCode();
                 if (ValidateForm())
                 {
                     Solviren.App.Desktop.Services.Models.UserModel? selectedUser = null;
@@ -332,7 +331,7 @@ namespace Solviren.App.Desktop.Pages.Registration
             };
             await _authHistoryLogService.AddAuthHistoryAsync(authHistory).ConfigureAwait(true);
         }
-        private void TextChanged()
+        private void CombineTwoDigitCode()
         {
             // string.Join treats null elements as empty, so the result is never null.
             TwoDigitCode = string.Join("", TwoDigitCode1, TwoDigitCode2);
