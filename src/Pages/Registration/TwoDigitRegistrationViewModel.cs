@@ -143,7 +143,7 @@ namespace Solviren.App.Desktop.Pages.Registration
         private void BackSpacePressed(object obj)
         {
             string propertyName = (string)obj;
-            bool s = false;
+            bool isMoveToPreviousControl = false;
 
             // Box 1 is cleared and focus moves back. In box 2, backspace on an empty box clears
             // box 1 and moves back; otherwise it clears box 2 and focus stays.
@@ -151,22 +151,22 @@ namespace Solviren.App.Desktop.Pages.Registration
             {
                 case "TwoDigitCode1":
                     TwoDigitCode1 = string.Empty;
-                    s = true;
+                    isMoveToPreviousControl = true;
                     break;
                 case "TwoDigitCode2":
                     if (String.IsNullOrEmpty(TwoDigitCode2))
                     {
-                        s = true;
+                        isMoveToPreviousControl = true;
                         TwoDigitCode1 = string.Empty;
                     }
                     else
                     {
                         TwoDigitCode2 = string.Empty;
-                        s = false;
+                        isMoveToPreviousControl = false;
                     }
                     break;
             }
-            if (s)
+            if (isMoveToPreviousControl)
             {
                 var focusedControl = Keyboard.FocusedElement as UIElement;
                 // Previous is relative to the focused element, so the view's tab order decides
@@ -192,7 +192,7 @@ namespace Solviren.App.Desktop.Pages.Registration
             // arrived.
             UpdateSubmitButtonState();
             string propertyName = (string)obj;
-            bool s = false;
+            bool isMoveToNextControl = false;
 
             #region added for having support for firstcode length inclide of 2 as well
             // Two characters typed or pasted into box 1 while box 2 is empty are split: "47"
@@ -215,14 +215,14 @@ namespace Solviren.App.Desktop.Pages.Registration
             {
                 case "TwoDigitCode1":
                     if (!String.IsNullOrEmpty(TwoDigitCode1))
-                        s = true;
+                        isMoveToNextControl = true;
                     break;
                 case "TwoDigitCode2":
                     if (!String.IsNullOrEmpty(TwoDigitCode2))
-                        s = false;
+                        isMoveToNextControl = false;
                     break;
             }
-            if (s)
+            if (isMoveToNextControl)
             {
                 var focusedControl = Keyboard.FocusedElement as UIElement;
                 focusedControl?.MoveFocus(new System.Windows.Input.TraversalRequest((FocusNavigationDirection)FocusNavigationDirection.Next));
@@ -280,12 +280,12 @@ namespace Solviren.App.Desktop.Pages.Registration
                         }
                         ErrorMessage = string.Empty;
                         bool isSuccess = authResult.IsSuccess;
-                        string _message = isSuccess ? "Successfully Logged In" : authResult.ErrorMessage;
-                        Status _status = isSuccess ? Status.Success : Status.Failed;
+                        string message = isSuccess ? "Successfully Logged In" : authResult.ErrorMessage;
+                        Status status = isSuccess ? Status.Success : Status.Failed;
 
                         //Saving Authentication History/Log
-                        await AddAuthHistoryAsync(selectedUser, authResult.ErrorMessage, _status).ConfigureAwait(true);
-                        _auditLogService.AddAuditLog(Services.Enums.Action.Login, _message, _status, selectedUser.UserName);
+                        await AddAuthHistoryAsync(selectedUser, authResult.ErrorMessage, status).ConfigureAwait(true);
+                        _auditLogService.AddAuditLog(Services.Enums.Action.Login, message, status, selectedUser.UserName);
                         // Clears the boxes before leaving the page.
                         ResetForm();
                         SetBusyState(false);
