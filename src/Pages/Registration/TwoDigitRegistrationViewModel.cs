@@ -46,8 +46,8 @@ namespace Solviren.App.Desktop.Pages.Registration
             _appLogger = logfactory.CreateLogger(typeof(TwoDigitRegistrationViewModel));
             // Starts both boxes empty rather than null.
             ResetForm();
-            WarningImageSource = $"{@"\Image\Warning-Icon.png"}";
-            SuccessImageSource = $"{@"\Image\Vector.png"}";
+            WarningImageSource = @"\Image\Warning-Icon.png";
+            SuccessImageSource = @"\Image\Vector.png";
         }
 
         #region ViewModel Properties
@@ -171,7 +171,7 @@ namespace Solviren.App.Desktop.Pages.Registration
                 var focusedControl = Keyboard.FocusedElement as UIElement;
                 // Previous is relative to the focused element, so the view's tab order decides
                 // where focus lands.
-                focusedControl?.MoveFocus(new System.Windows.Input.TraversalRequest((FocusNavigationDirection)FocusNavigationDirection.Previous));
+                focusedControl?.MoveFocus(new System.Windows.Input.TraversalRequest(FocusNavigationDirection.Previous));
             }
         }
         #endregion
@@ -184,7 +184,7 @@ namespace Solviren.App.Desktop.Pages.Registration
         private void UpdateSubmitButtonState()
         {
             CombineTwoDigitCode();
-            IsSubmitBtnEnable = TwoDigitCode.Trim().Length == TwoDigitLength ? true : false;
+            IsSubmitBtnEnable = TwoDigitCode.Trim().Length == TwoDigitLength;
         }
         private void SetTwoDigitCode(object obj)
         {
@@ -225,7 +225,7 @@ namespace Solviren.App.Desktop.Pages.Registration
             if (isMoveToNextControl)
             {
                 var focusedControl = Keyboard.FocusedElement as UIElement;
-                focusedControl?.MoveFocus(new System.Windows.Input.TraversalRequest((FocusNavigationDirection)FocusNavigationDirection.Next));
+                focusedControl?.MoveFocus(new System.Windows.Input.TraversalRequest(FocusNavigationDirection.Next));
             }
 
         }
