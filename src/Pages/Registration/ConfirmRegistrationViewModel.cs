@@ -260,13 +260,13 @@ namespace Solviren.App.Desktop.Pages.Registration
         }
         /// <summary>
         /// RelayCommand takes a synchronous delegate, so this handler is async void. The command
-        /// returns before MetroForms finishes.
+        /// returns before PassCodeChangedAsync finishes.
         /// </summary>
         private async void InputIndexChangedEvents(object cmd)
         {
-            await MetroForms(cmd);
+            await PassCodeChangedAsync(cmd);
         }
-        private async Task MetroForms(object name)
+        private async Task PassCodeChangedAsync(object name)
         {
             // Runs before the per-box handling. It rebuilds Password and clears ErrorMessage, so a
             // mismatch message set below for a Cpass box is the one that remains.
@@ -709,7 +709,7 @@ namespace Solviren.App.Desktop.Pages.Registration
             GetPassword();
             GetConfirmPassword();
             IsSubmitBtnEnable = !IsConsecutiveDuplicates(Password)
-                && !ContainsIncrementOrDecrementOrTwinDigitPin(Password)
+                && !ContainsAscendingRun(Password)
                 && ValidatePin(Password)
                 && Password.Trim().Length == PinLength
                 && ConfirmPassword.Trim().Length == PinLength;
@@ -753,7 +753,7 @@ namespace Solviren.App.Desktop.Pages.Registration
             return false;
         }
 
-        private bool ContainsIncrementOrDecrementOrTwinDigitPin(string pin)
+        private bool ContainsAscendingRun(string pin)
         {
             // True when three characters in a row each rise by one, e.g. "456" in "145602". A run
             // that wraps such as "890" does not count, since '0' - '9' is -9.
