@@ -40,7 +40,7 @@ namespace Solviren.App.Desktop.Pages.Registration
         /// Last seen value of Cpass6. It lets TextChanged tell a deletion in the final confirm box
         /// from a new entry.
         /// </summary>
-        private string previousPass6 = string.Empty;
+        private string previousCpass6 = string.Empty;
 
         private string _pass1;
         private string _pass2;
@@ -750,9 +750,9 @@ namespace Solviren.App.Desktop.Pages.Registration
                     // from "4" to "", or when the PIN rules keep submit disabled. It records the
                     // new value and stops, so deleting the final digit or a PIN the rules reject
                     // never starts a registration.
-                    if (Cpass6.Length < previousPass6.Length || !IsSubmitBtnEnable)
+                    if (Cpass6.Length < previousCpass6.Length || !IsSubmitBtnEnable)
                     {
-                        previousPass6 = Cpass6;
+                        previousCpass6 = Cpass6;
                         return;
                     }
 
@@ -763,7 +763,7 @@ namespace Solviren.App.Desktop.Pages.Registration
                     var isInternetAvailability = await _networkMonitor.IsInternetAvailable();
                     // Recorded only after the await, so the shrink check above compares against
                     // the last completed entry.
-                    previousPass6 = Cpass6;
+                    previousCpass6 = Cpass6;
 
                     if (isInternetAvailability)
                     {

@@ -150,7 +150,7 @@ namespace Solviren.App.Desktop.Pages.Registration
         /// Last seen value of Cpass6. Compared with the new value so that deleting that digit does
         /// not start a submit.
         /// </summary>
-        private string previousPass6 = string.Empty;
+        private string previousCpass6 = string.Empty;
 
 
         public ConfirmRegistrationViewModel()
@@ -510,15 +510,15 @@ namespace Solviren.App.Desktop.Pages.Registration
                     }
 
                     //Password submit functionality
-                    if (Cpass6.Length < previousPass6.Length || !IsSubmitBtnEnable)
+                    if (Cpass6.Length < previousCpass6.Length || !IsSubmitBtnEnable)
                     {
-                        previousPass6 = Cpass6;
+                        previousCpass6 = Cpass6;
                         break;
                     }
                     SetBusyState(true);
                     IsSubmitBtnEnable = false;
                     var isInternetAvailable = await _networkMonitor.IsInternetAvailable();
-                    previousPass6 = Cpass6;
+                    previousCpass6 = Cpass6;
                     if (isInternetAvailable)
                         await SignUp();
                     else
