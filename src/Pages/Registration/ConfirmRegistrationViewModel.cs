@@ -271,14 +271,14 @@ namespace Solviren.App.Desktop.Pages.Registration
             // Runs before the per-box handling. It rebuilds Password and clears ErrorMessage, so a
             // mismatch message set below for a Cpass box is the one that remains.
             UpdateSubmitButtonState();
-            bool isPrevious = false;
+            bool isMoveToNextControl = false;
 
             switch ((string)name)
             {
                 case "Pass1":
                     if (!string.IsNullOrEmpty(Pass1))
                     {
-                        isPrevious = true;
+                        isMoveToNextControl = true;
                         IsEnabledPass2 = true;
                     }
                     else
@@ -288,7 +288,7 @@ namespace Solviren.App.Desktop.Pages.Registration
                         if (string.IsNullOrEmpty(Pass2))
                         {
                             IsEnabledPass2 = false;
-                            isPrevious = false;
+                            isMoveToNextControl = false;
                         }
                     }
                     // A non-digit entry clears the box and returns before the focus move at the
@@ -302,7 +302,7 @@ namespace Solviren.App.Desktop.Pages.Registration
                 case "Pass2":
                     if (!string.IsNullOrEmpty(Pass2))
                     {
-                        isPrevious = true;
+                        isMoveToNextControl = true;
                         IsEnabledPass3 = true;
                     }
                     else
@@ -310,7 +310,7 @@ namespace Solviren.App.Desktop.Pages.Registration
                         if (string.IsNullOrEmpty(Pass3))
                         {
                             IsEnabledPass3 = false;
-                            isPrevious = false;
+                            isMoveToNextControl = false;
                         }
                     }
                     if (!regex.IsMatch(Pass2))
@@ -322,7 +322,7 @@ namespace Solviren.App.Desktop.Pages.Registration
                 case "Pass3":
                     if (!string.IsNullOrEmpty(Pass3))
                     {
-                        isPrevious = true;
+                        isMoveToNextControl = true;
                         IsEnabledPass4 = true;
                     }
                     else
@@ -330,7 +330,7 @@ namespace Solviren.App.Desktop.Pages.Registration
                         if (string.IsNullOrEmpty(Pass4))
                         {
                             IsEnabledPass4 = false;
-                            isPrevious = false;
+                            isMoveToNextControl = false;
                         }
                     }
                     if (!regex.IsMatch(Pass3))
@@ -342,7 +342,7 @@ namespace Solviren.App.Desktop.Pages.Registration
                 case "Pass4":
                     if (!string.IsNullOrEmpty(Pass4))
                     {
-                        isPrevious = true;
+                        isMoveToNextControl = true;
                         IsEnabledPass5 = true;
                     }
                     else
@@ -350,7 +350,7 @@ namespace Solviren.App.Desktop.Pages.Registration
                         if (string.IsNullOrEmpty(Pass5))
                         {
                             IsEnabledPass5 = false;
-                            isPrevious = false;
+                            isMoveToNextControl = false;
                         }
                     }
                     if (!regex.IsMatch(Pass4))
@@ -362,7 +362,7 @@ namespace Solviren.App.Desktop.Pages.Registration
                 case "Pass5":
                     if (!string.IsNullOrEmpty(Pass5))
                     {
-                        isPrevious = true;
+                        isMoveToNextControl = true;
                         IsEnabledPass6 = true;
                     }
                     else
@@ -370,7 +370,7 @@ namespace Solviren.App.Desktop.Pages.Registration
                         if (string.IsNullOrEmpty(Pass6))
                         {
                             IsEnabledPass6 = false;
-                            isPrevious = false;
+                            isMoveToNextControl = false;
                         }
                     }
                     if (!regex.IsMatch(Pass5))
@@ -390,7 +390,7 @@ namespace Solviren.App.Desktop.Pages.Registration
                 case "Cpass1":
                     if (!string.IsNullOrEmpty(Cpass1))
                     {
-                        isPrevious = true;
+                        isMoveToNextControl = true;
                         IsEnabledCPass2 = true;
                     }
                     else
@@ -398,7 +398,7 @@ namespace Solviren.App.Desktop.Pages.Registration
                         if (string.IsNullOrEmpty(Cpass2))
                         {
                             IsEnabledCPass2 = false;
-                            isPrevious = false;
+                            isMoveToNextControl = false;
                         }
                     }
                     if (!regex.IsMatch(Cpass1))
@@ -412,7 +412,7 @@ namespace Solviren.App.Desktop.Pages.Registration
                 case "Cpass2":
                     if (!string.IsNullOrEmpty(Cpass2))
                     {
-                        isPrevious = true;
+                        isMoveToNextControl = true;
                         IsEnabledCPass3 = true;
                     }
                     else
@@ -420,7 +420,7 @@ namespace Solviren.App.Desktop.Pages.Registration
                         if (string.IsNullOrEmpty(Cpass3))
                         {
                             IsEnabledCPass3 = false;
-                            isPrevious = false;
+                            isMoveToNextControl = false;
                         }
                     }
                     if (!regex.IsMatch(Cpass2))
@@ -434,7 +434,7 @@ namespace Solviren.App.Desktop.Pages.Registration
                 case "Cpass3":
                     if (!string.IsNullOrEmpty(Cpass3))
                     {
-                        isPrevious = true;
+                        isMoveToNextControl = true;
                         IsEnabledCPass4 = true;
                     }
                     else
@@ -442,7 +442,7 @@ namespace Solviren.App.Desktop.Pages.Registration
                         if (string.IsNullOrEmpty(Cpass4))
                         {
                             IsEnabledCPass4 = false;
-                            isPrevious = false;
+                            isMoveToNextControl = false;
                         }
                     }
                     if (!regex.IsMatch(Cpass3))
@@ -456,7 +456,7 @@ namespace Solviren.App.Desktop.Pages.Registration
                 case "Cpass4":
                     if (!string.IsNullOrEmpty(Cpass4))
                     {
-                        isPrevious = true;
+                        isMoveToNextControl = true;
                         IsEnabledCPass5 = true;
                     }
                     else
@@ -464,7 +464,7 @@ namespace Solviren.App.Desktop.Pages.Registration
                         if (string.IsNullOrEmpty(Cpass5))
                         {
                             IsEnabledCPass5 = false;
-                            isPrevious = false;
+                            isMoveToNextControl = false;
                         }
                     }
                     if (!regex.IsMatch(Cpass4))
@@ -478,7 +478,7 @@ namespace Solviren.App.Desktop.Pages.Registration
                 case "Cpass5":
                     if (!string.IsNullOrEmpty(Cpass5))
                     {
-                        isPrevious = true;
+                        isMoveToNextControl = true;
                         IsEnabledCPass6 = true;
                     }
                     else
@@ -486,7 +486,7 @@ namespace Solviren.App.Desktop.Pages.Registration
                         if (string.IsNullOrEmpty(Cpass6))
                         {
                             IsEnabledCPass6 = false;
-                            isPrevious = false;
+                            isMoveToNextControl = false;
                         }
                     }
                     if (!regex.IsMatch(Cpass5))
@@ -529,7 +529,7 @@ namespace Solviren.App.Desktop.Pages.Registration
 
             // Focus moves on only after this box got a value. This relies on the boxes being next
             // to each other in tab order.
-            if (isPrevious)
+            if (isMoveToNextControl)
             {
                 (Keyboard.FocusedElement as UIElement)?.MoveFocus(new TraversalRequest(FocusNavigationDirection.Next)); // Move Cursor next item
             }
