@@ -743,7 +743,7 @@ namespace Solviren.App.Desktop.Pages.Registration
                 int minimumDigits = 3;
                 // Needs at least three different digits. "121212" has two and is rejected,
                 // "121213" has three and passes.
-                if(pin.ToString().ToCharArray().Distinct().Count() < minimumDigits)
+                if(pin.ToCharArray().Distinct().Count() < minimumDigits)
                 {
                     ErrorMessage = ResourceFile.Message_PinEntry_NotValid;
                     return false;
@@ -909,7 +909,7 @@ namespace Solviren.App.Desktop.Pages.Registration
                     _auditLogService.AddAuditLog(Services.Enums.Action.UserRegistration, string.Format(ResourceFile.Message_SuccessfullyRegistered, request.Email), Status.Success, result.UserName);
                     IsSubmitBtnEnable = false;
                     IsErrorMessageVisible = false;
-                    ToasterMessage = string.Join(" ", $"{string.Format(ResourceFile.Message_SuccessfullyRegistered, request.Email)}");
+                    ToasterMessage = string.Format(ResourceFile.Message_SuccessfullyRegistered, request.Email);
                     // When this timer stops, TimerStopEvent sends the app to the login page.
                     SetToasterTimer();
                 }
