@@ -140,11 +140,11 @@ public class RegistrationViewModel : PasscodeViewModelBase
 
 
     public ICommand NextCommand => _nextCommand ??= new AsyncRelayCommand(CheckEmailExistInPortalAsync);
-    public ICommand TextChanged => _textChanged ??= new RelayCommand(name => KeyBack(name));
+    public ICommand TextChanged => _textChanged ??= new RelayCommand(name => TextChangedAsync(name));
 
     public ICommand GotFocusCommand => _gotFocusCommand ??= new RelayCommand(_ => ValidateEmail());
 
-    public ICommand BackSpaceCommand => _backSpaceCommand ??= new RelayCommand(UnFocus);
+    public ICommand BackSpaceCommand => _backSpaceCommand ??= new RelayCommand(BackSpacePressed);
 
     public ICommand LeftKeyPressedCommand => _leftKeyPressedCommand ??= new RelayCommand(_ => LeftKeyPressed());
 
@@ -210,7 +210,7 @@ public class RegistrationViewModel : PasscodeViewModelBase
 
     public Task<bool> CompareVersionAsync() => EvaluateAppVersionAsync(_validationService);
    
-    private void UnFocus(object obj)
+    private void BackSpacePressed(object obj)
     {
         string keyNumber = (string)obj;
         bool isMoveToPreviousControl = false;
@@ -326,7 +326,7 @@ public class RegistrationViewModel : PasscodeViewModelBase
         return false;
     }
 
-    private async Task KeyBack(object name)
+    private async Task TextChangedAsync(object name)
     {
         Check();
         var keyNumber = (string)name;
@@ -469,7 +469,7 @@ public class RegistrationViewModel : PasscodeViewModelBase
                 // run, and recomputed afterwards.
                 IsSubmitBtnEnable=false;
                 SetBusyState(true);
-                await RegisterDevice();
+                await RefreshInternetStateAsync();
                 previousPass6 = Pass6;
                 // Auto-submit happens only when the checkbox is ticked and the network check just
                 // done found a connection. Check recomputes the button state either way.
@@ -543,10 +543,10 @@ public class RegistrationViewModel : PasscodeViewModelBase
     }
 
     /// <summary>
-    /// This only refreshes isInternet. KeyBack reads that value right after it returns to decide
+    /// This only refreshes isInternet. TextChangedAsync reads that value right after it returns to decide
     /// whether to auto-submit.
     /// </summary>
-    private async Task RegisterDevice()
+    private async Task RefreshInternetStateAsync()
     {
         isInternet = await this._networkMonitor.IsInternetAvailable();
     }
