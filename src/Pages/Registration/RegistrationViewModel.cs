@@ -625,7 +625,7 @@ public class RegistrationViewModel : PasscodeViewModelBase
                         var appPage = DeviceHelper.GetDeviceType() == ResourceFile.Dedicated
                             ? AppPage.UserRegDedicatedMode
                             : AppPage.UserReg;
-                        var animationModel = new PageReloadEventData
+                        var pageReloadEventData = new PageReloadEventData
                         {
                             Email = Email.Trim(),
                             ActiveCode = ActivationCode,
@@ -636,7 +636,7 @@ public class RegistrationViewModel : PasscodeViewModelBase
                         // The event data above already holds the email and code, because the
                         // initializer runs before the form is cleared here.
                         ResetForm();
-                        _eventAggregator.GetEvent<PageReloadEvent>().Publish(animationModel);
+                        _eventAggregator.GetEvent<PageReloadEvent>().Publish(pageReloadEventData);
 
                     }
                 }
@@ -654,7 +654,7 @@ public class RegistrationViewModel : PasscodeViewModelBase
 
     void RedirectToOverwriteRegistration(string email, string activeCode, int userId)
     {
-        var animationModel = new PageReloadEventData
+        var pageReloadEventData = new PageReloadEventData
         {
             UserId= userId,
             AppPage = AppPage.OverwriteReg,
@@ -664,7 +664,7 @@ public class RegistrationViewModel : PasscodeViewModelBase
             Email = email,
             ActiveCode = activeCode
         };
-        _eventAggregator.GetEvent<PageReloadEvent>().Publish(animationModel);
+        _eventAggregator.GetEvent<PageReloadEvent>().Publish(pageReloadEventData);
     }
 
     private bool IsEmptyEmailOrActivationCode()
