@@ -596,9 +596,8 @@ public class RegistrationViewModel : PasscodeViewModelBase
                     var organizationList = getOrganizationList.Select(o => o?.OrgCode).ToList();
                     // ConfigureAwait(true) resumes on the captured UI context, and the code after
                     // this await sets bound properties and publishes navigation.
-                    var task = _userService
+                    var response = await _userService
                         .CheckEmailExistInPortalAsync(Email.Trim(), ActivationCode).ConfigureAwait(true);
-                    var response = await task;
                     // The email counts as already registered only when the organization code the
                     // portal returns is one of the organizations fetched for this email.
                     var isExistEmail = organizationList.Contains(response.OrgCode);
