@@ -111,7 +111,7 @@ namespace Solviren.App.Desktop.Pages.Registration
                     // message. The exception goes only to the log.
                     SetBusyState(isBusy: false);
                     ErrorMessage = ResourceFile.Error_AnUnhandledErrorOccured;
-                    Microsoft.Extensions.Logging.LoggerExtensions.LogError(_appLogger, e, string.Empty);
+                    _appLogger.LogError(e, string.Empty);
                 }
             }
         }
