@@ -98,7 +98,7 @@ namespace Solviren.App.Desktop.Pages.Registration
                 CryptographicBuffer.CopyToByteArray(publicKey, out byte[] publicKeyBytes);
 
                 var base64PublicKey = Convert.ToBase64String(publicKeyBytes);
-                await LoginRegistrationAsync(base64PublicKey).ConfigureAwait(true);
+                await RegisterWinHelloAsync(base64PublicKey).ConfigureAwait(true);
             }
             catch (Exception ex) { SetBusyState(false); IsWinhelloSubmitButtonEnabled = true; ErrorMessage = ResourceFile.Error_AnUnhandledErrorOccured; _appLogger.LogError("Error at Winhello: {Message}", ex.Message); }
             finally
@@ -109,9 +109,9 @@ namespace Solviren.App.Desktop.Pages.Registration
         /// <summary>
         /// The parameter holds the Base64 text, not raw bytes.
         /// </summary>
-        private async Task LoginRegistrationAsync(string publicKeyBytes)
+        private async Task RegisterWinHelloAsync(string base64PublicKey)
         {
-            // This stays disabled until a failure below, or LoadSettingsPage after the toaster
+            // This stays disabled until a failure below, or LoadLoginPage after the toaster
             // timer, re-enables it.
             IsWinhelloSubmitButtonEnabled = false;
             var userToRegister = new UserRegistrationRequest();
@@ -120,7 +120,7 @@ namespace Solviren.App.Desktop.Pages.Registration
             userToRegister.Password = string.Empty;
             userToRegister.Email = Email;
             userToRegister.ActivationCode = ActivationCode;
-            userToRegister.PublickeyWinhello = publicKeyBytes;
+            userToRegister.PublickeyWinhello = base64PublicKey;
             UserRegistrationResponseDto userRegistration = await _userService.UserRegistrationWinHelloAsync(userToRegister).ConfigureAwait(true);
 
             // On failure the server's message is shown and no audit entry is written.
@@ -147,10 +147,10 @@ namespace Solviren.App.Desktop.Pages.Registration
         protected override void TimerStopEvent()
         {
             base.TimerStopEvent();
-            LoadSettingsPage();
+            LoadLoginPage();
         }
 
-        private void LoadSettingsPage()
+        private void LoadLoginPage()
         {
             IsWinhelloSubmitButtonEnabled = true;
             var pageReloadEventData = new PageReloadEventData
