@@ -136,8 +136,7 @@ namespace Solviren.App.Desktop.Pages.Registration
             // The audit entry uses the user name returned by the server, not the request's.
             _auditLogService.AddAuditLog(Services.Enums.Action.UserRegistration, string.Format(ResourceFile.Message_SuccessfullyRegistered, userToRegister.Email), Status.Success, userRegistration.UserName);
             IsErrorMessageVisible = false;
-            // Joining a single element yields just the formatted message.
-            ToasterMessage = string.Join(' ', new[] { string.Format(ResourceFile.Message_SuccessfullyRegistered, userToRegister.Email) });
+            ToasterMessage = string.Format(ResourceFile.Message_SuccessfullyRegistered, userToRegister.Email);
             SetToasterTimer();
         }
         /// <summary>
