@@ -592,8 +592,8 @@ public class RegistrationViewModel : PasscodeViewModelBase
                 {
                     ErrorMessage = string.Empty;
                     SetBusyState(true);
-                    var getOrganizationList = await _userService.GetAllUsersByEmailAsync(Email.Trim());
-                    var organizationList = getOrganizationList.Select(o => o?.OrgCode).ToList();
+                    var usersWithEmail = await _userService.GetAllUsersByEmailAsync(Email.Trim());
+                    var organizationList = usersWithEmail.Select(o => o?.OrgCode).ToList();
                     // ConfigureAwait(true) resumes on the captured UI context, and the code after
                     // this await sets bound properties and publishes navigation.
                     var response = await _userService
