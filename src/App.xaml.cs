@@ -43,7 +43,7 @@ namespace Solviren.App.Desktop
                 return;
             }
 
-            var splash = new Window1();
+            var splash = new SplashWindow();
             splash.Show();
 
             _serviceProvider = new ServiceCollection()

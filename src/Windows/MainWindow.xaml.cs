@@ -17,7 +17,7 @@ namespace Solviren.App.Desktop.Windows
             base.OnContentRendered(e);
             // Closes the splash only after this window has drawn, so there is no gap with neither
             // window visible; with no splash open this does nothing.
-            Application.Current.Windows.OfType<Window1>().FirstOrDefault()?.Close();
+            Application.Current.Windows.OfType<SplashWindow>().FirstOrDefault()?.Close();
         }
 
         private void Window_KeyDown(object sender, KeyEventArgs e)

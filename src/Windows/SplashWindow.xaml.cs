@@ -5,9 +5,9 @@ using KeyEventArgs = System.Windows.Input.KeyEventArgs;
 
 namespace Solviren.App.Desktop.Windows
 {
-    public partial class Window1 : Window
+    public partial class SplashWindow : Window
     {
-        public Window1()
+        public SplashWindow()
         {
             InitializeComponent();
         }
